@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class GameInit : MonoBehaviour {
+	void Start () {
+        MonoSingleton<GameFrameWork>.Instance.OnStart();
+	}
+}
