@@ -199,7 +199,7 @@ public class GameFrameWork : MonoSingleton<GameFrameWork> {
         flyText.Play();
     }
 
-    public void CreateUIFlyText(string value, Vector3 pos, MoneyType type)
+    public void CreateUIFlyText(string value, Vector3 pos, MoneyType type = MoneyType.Coin)
     {
 
         GameObject obj = Instantiate(m_uiFlyTextPrefab);
@@ -797,7 +797,7 @@ public class GameFrameWork : MonoSingleton<GameFrameWork> {
         {
             var machineID = machines[i];
             var maxlevel = Singleton<JsonConfigManager>.Instance.GetMachineMaxLevelByID(machineID);
-            Singleton<DataManager>.Instance.Set(ValueType.MachineLV, machineID, maxlevel);
+            Singleton<DataManager>.Instance.Set<int, int>(ValueType.MachineLV, machineID, maxlevel);
         }
         //这里因为设置了MachieLv而没有触发事件，需要手动触发一下。
         Singleton<MachineDataManager>.Instance.SelectMachineByKey(Singleton<JsonConfigManager>.Instance.GetMachineKeyFromIDLevel(1, 7));
@@ -1079,7 +1079,7 @@ public class GameFrameWork : MonoSingleton<GameFrameWork> {
         m_mainPanel.RefreshBuff(type, time);
     }
 
-    public void AddUIFlyBuff(BuffType type,Vector2 pos,Action action)
+    public void AddUIFlyBuff(BuffType type,Vector2 pos,Action action = null)
     {
         m_mainPanel.AddUIFlyBuff(type,pos, action);
     }

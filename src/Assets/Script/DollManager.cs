@@ -238,11 +238,11 @@ public class DollManager : MonoSingleton<DollManager> {
             m_iCurPieceNum--;
             MissionManager.Instance.OnMissionChanged(MissionType.CatchChip, 0, 1);
             MonoSingleton<AudioManager>.Instance.PlaySound(SoundType.Sound_CatchBuff);
-            DataManager.Instance.ReduceValue(ValueType.LastPieceNum);
+            DataManager.Instance.ReduceValue(ValueType.LastPieceNum, 1);
             Singleton<ReportManager>.Instance.Report<ResType, Amount<int>, GainFlag>(ReportType.ResGain, ResType.Chip, 1, GainFlag.Game);
         } else if (type == DollType.Egg) {
             MonoSingleton<AudioManager>.Instance.PlaySound(SoundType.Sound_CatchBuff);
-            DataManager.Instance.ReduceValue(ValueType.LastEggNum);
+            DataManager.Instance.ReduceValue(ValueType.LastEggNum, 1);
             PlayerGuide.Instance.Step<EggGuideStep>(GuideType.EggGuide, EggGuideStep.CatchEgg);
             DateTime now = VerifyManager.Instance.GetNowTime();
             DateTime nowtime = now - now.TimeOfDay;
@@ -304,7 +304,7 @@ public class DollManager : MonoSingleton<DollManager> {
         }
         if (doll.GetDollType() == DollType.Rare) {
             PlayerGuide.Instance.Step<RareDollGuideStep>(GuideType.RareDollGuide, RareDollGuideStep.CatchRareDoll);
-            DataManager.Instance.ReduceValue(ValueType.LastRareDollNum);
+            DataManager.Instance.ReduceValue(ValueType.LastRareDollNum, 1);
             Singleton<ReportManager>.Instance.Report<ResType, Amount<int>, GainFlag>(ReportType.ResGain, ResType.RareDoll, 1, GainFlag.Game);
             MissionManager.Instance.OnMissionChanged(MissionType.CatchRareDoll, 0, 1);
             TipsManager.Instance.MachineChange();

@@ -32,6 +32,11 @@ public struct Amount<T>
         innerValue = a;
     }
 
+    public static implicit operator Amount<T>(T a)
+    {
+        return new Amount<T>(a);
+    }
+
     public override string ToString()
     {
         return innerValue.ToString();

@@ -116,7 +116,7 @@ namespace RalriDor {
         }
 
         //通知任务管理器，某个任务有进度变化了
-        public void OnMissionChanged(MissionType type, int para,int amount) {
+        public void OnMissionChanged(MissionType type, int para = 0,int amount = 1) {
             bool isNewComplete = false;
             for (int i = 0; i < m_allMissions.Count; ++i) {
                 var mission = m_allMissions[i];

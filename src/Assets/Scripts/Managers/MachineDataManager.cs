@@ -116,7 +116,7 @@ public class MachineDataManager : Singleton<MachineDataManager>
             return;
         }
         curLv++;
-        Singleton<DataManager>.Instance.Set(ValueType.MachineLV, curItem.MachineID, curLv);//设置增强后的机器等级
+        Singleton<DataManager>.Instance.Set<int, int>(ValueType.MachineLV, curItem.MachineID, curLv);//设置增强后的机器等级
         Singleton<DataManager>.Instance.ReduceValue(ValueType.MachineChipsNum, curItem.NeedNum);//消耗信用点
 
         m_iCurMachineKey = nextItem.Key;//当前机器设置
@@ -138,7 +138,7 @@ public class MachineDataManager : Singleton<MachineDataManager>
         }
 
         curLv++;
-        Singleton<DataManager>.Instance.Set(ValueType.MachineLV, id, curLv);//设置之后的机器等级
+        Singleton<DataManager>.Instance.Set<int, int>(ValueType.MachineLV, id, curLv);//设置之后的机器等级
         Singleton<DataManager>.Instance.ReduceValue(ValueType.MachineChipsNum, minLvItem.NeedNum);//消耗信用点
         m_iCurMachineKey = nextItem.Key;
 

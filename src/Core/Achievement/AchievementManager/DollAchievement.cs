@@ -1,6 +1,5 @@
 using RalriDor.SSR;
 using UnityEngine;
-using XLua;
 
 namespace RalriDor
 {

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using RalriDor;
+using SyviBex;
 using UnityEngine.SceneManagement;
 
 public class SettlePanelMessage

@@ -259,7 +259,7 @@ public class JsonConfigManager : Singleton<JsonConfigManager> {
 		return 1;
 	}
 
-	public DollItem GetItemFromID(int id, int rateid){
+	public DollItem GetItemFromID(int id, int rateid = 0){
 		for (int i = 0; i < DollsDic[id].Count; ++i)
 		{
 			if (DollsDic [id] [i].rateID == rateid) {

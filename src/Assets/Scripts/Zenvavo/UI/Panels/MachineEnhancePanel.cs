@@ -1,4 +1,3 @@
-using GarvoBex;
 using RalriDor;
 using System.Collections.Generic;
 using UnityEngine;

@@ -223,13 +223,13 @@ namespace DaldeTro
             MonoSingleton<AudioManager>.Instance.PlaySound(SoundType.Sound_LotteryEnd);
             if (m_free)
             {
-                Singleton<TimeDataManager>.Instance.ReduceDailyData(ValueType.FreeLottery);
+                Singleton<TimeDataManager>.Instance.ReduceDailyData(ValueType.FreeLottery, 1);
                 Singleton<ReportManager>.Instance.Report(ReportType.LotteryUsed, LotteryType.Free);
                 Singleton<TipsManager>.Instance.LotterChange();
             }
             else
             {
-                Singleton<TimeDataManager>.Instance.ReduceDailyData(ValueType.AdsLottery);
+                Singleton<TimeDataManager>.Instance.ReduceDailyData(ValueType.AdsLottery, 1);
                 Singleton<ReportManager>.Instance.Report(ReportType.LotteryUsed, LotteryType.Adv);
             }
             Singleton<MissionManager>.Instance.OnMissionChanged(MissionType.Lottery, 0);

@@ -1,0 +1,8 @@
+namespace DaldeTro
+{
+    public enum BubbleType
+    {
+        Cat,
+        RubbishBin,
+    }
+}

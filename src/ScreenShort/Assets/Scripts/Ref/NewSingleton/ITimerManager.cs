@@ -1,0 +1,4 @@
+public interface ITimerManager
+{
+	InnerTimer GetInnerTimer();
+}

@@ -1,0 +1,8 @@
+public enum HandState
+{
+    Free,
+    MoveDown,
+    Holding,
+    Catching,
+    MoveBack,
+}
