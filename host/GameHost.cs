@@ -1,0 +1,268 @@
+// The start: what Unity would do for the game — point Resources at src/Assets/Resources, start the Loading scene,
+// create the objects of scene "first" that the game cannot make itself, run frames, and take the player's input.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public class GameHost
+    {
+        // Boots the game with its save and PlayerPrefs in dataPath, up to the main screen.
+        public static GameHost Start(string dataPath, RuntimePlatform platform, TextWriter log)
+        {
+            Directory.CreateDirectory(dataPath);
+            EngineLoop.ResourcesRoot = FindResources();
+            EngineLoop.PersistentDataPath = dataPath;
+            EngineLoop.Platform = platform;
+            EngineLoop.LogWriter = log;
+            EngineLoop.SceneLoaded += OnSceneLoaded;
+
+            new GameObject("Loading").AddComponent<Loading>();
+            for (int i = 0; i < 300 && !MonoSingleton<GameFrameWork>.HasInstance(); i++)
+            {
+                EngineLoop.Step();
+            }
+            EngineLoop.Step();
+            return new GameHost();
+        }
+
+        static string FindResources()
+        {
+            for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string path = Path.Combine(dir.FullName, "src", "Assets", "Resources");
+                if (Directory.Exists(path))
+                {
+                    return path;
+                }
+            }
+            throw new DirectoryNotFoundException("src/Assets/Resources not found above " + AppContext.BaseDirectory);
+        }
+
+        // Scene "first": the objects the game finds there and cannot create: its start, the SDK's receiver, the
+        // machine (bottom board, side walls, dead line), the sell bin and the tray's slot highlights.
+        static void OnSceneLoaded(string scene)
+        {
+            if (scene != "first")
+            {
+                return;
+            }
+            new GameObject("SDKHandler").AddComponent<SDKHandler>();
+
+            Box2D("Down", "Wall", new Vector3(0f, -2.8f, 0f), new Vector2(4.6f, 0.4f), false);
+            Box2D("LeftWall", "Wall", new Vector3(-2.4f, 0f, 0f), new Vector2(0.2f, 10f), false);
+            Box2D("RightWall", "Wall", new Vector3(2.4f, 0f, 0f), new Vector2(0.2f, 10f), false);
+            Box2D("DeadLine", "Untagged", new Vector3(0f, 1.9f, 0f), new Vector2(4.6f, 0.2f), true).AddComponent<DeadLine>();
+
+            GameObject sell = new GameObject("Sell");
+            sell.tag = "Sell";
+            sell.transform.position = new Vector3(2.7f, -4.0f, 0f);
+            sell.AddComponent<BoxCollider>().size = new Vector3(0.9f, 0.9f, 1f);
+
+            Transform boards = new GameObject("BoardEffects").transform;
+            for (int i = 0; i < ItemsManager.ItemCount; i++)
+            {
+                GameObject board = new GameObject("Board" + i);
+                board.AddComponent<SpriteRenderer>();
+                board.transform.SetParent(boards);
+            }
+
+            new GameObject("GameInit").AddComponent<GameInit>();
+        }
+
+        static GameObject Box2D(string name, string tag, Vector3 pos, Vector2 size, bool trigger)
+        {
+            GameObject go = new GameObject(name);
+            go.tag = tag;
+            go.transform.position = pos;
+            BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+            box.size = size;
+            box.isTrigger = trigger;
+            return go;
+        }
+
+        // Runs one command line and returns what it prints. Returns null for quit.
+        public string Execute(string line)
+        {
+            string[] args = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (args.Length == 0)
+            {
+                return string.Empty;
+            }
+            string rest = args.Length > 1 ? args[1].Trim() : string.Empty;
+            switch (args[0])
+            {
+                case "wait":
+                    EngineLoop.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+                    return string.Empty;
+                case "click":
+                    return Click(rest);
+                case "mouse":
+                    return Mouse(rest);
+                case "show":
+                    return Show(rest);
+                case "send":
+                    string[] parts = rest.Split(' ', 3);
+                    EngineLoop.SendMessage(parts[0], parts[1], parts.Length > 2 ? parts[2] : string.Empty);
+                    EngineLoop.Step();
+                    return string.Empty;
+                case "quit":
+                    EngineLoop.Quit();
+                    return null;
+                default:
+                    return "unknown command: " + args[0] + "\n";
+            }
+        }
+
+        string Click(string path)
+        {
+            GameObject go = FindActive(path);
+            if (go == null)
+            {
+                return "click: no active object " + path + "\n";
+            }
+            Button button = Existing<Button>(go.transform);
+            IPointerClickHandler handler = go.GetComponent<IPointerClickHandler>();
+            if (button != null)
+            {
+                if (!button.interactable)
+                {
+                    return "click: " + path + " is not interactable\n";
+                }
+                button.onClick.Invoke();
+            }
+            else if (handler != null)
+            {
+                handler.OnPointerClick(new PointerEventData(EventSystem.current));
+            }
+            else
+            {
+                return "click: " + path + " has no button\n";
+            }
+            EngineLoop.Step();
+            return string.Empty;
+        }
+
+        string Mouse(string rest)
+        {
+            string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            float x = float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture);
+            float y = float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture);
+            switch (p[0])
+            {
+                case "down":
+                    EngineLoop.MouseDown(x, y);
+                    break;
+                case "move":
+                    EngineLoop.MouseMove(x, y);
+                    break;
+                case "up":
+                    EngineLoop.MouseUp(x, y);
+                    break;
+                default:
+                    return "mouse: down, move or up\n";
+            }
+            EngineLoop.Step();
+            return string.Empty;
+        }
+
+        // The screen as text: every active object under path (or the whole scene), indented by depth, with its
+        // Text/TextMesh text in quotes and its Image sprite in brackets.
+        string Show(string path)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (path.Length == 0)
+            {
+                foreach (GameObject root in EngineLoop.Roots)
+                {
+                    Print(sb, root.transform, 0);
+                }
+            }
+            else
+            {
+                GameObject go = FindActive(path);
+                if (go == null)
+                {
+                    return "show: no active object " + path + "\n";
+                }
+                Print(sb, go.transform, 0);
+            }
+            return sb.ToString();
+        }
+
+        static void Print(StringBuilder sb, Transform t, int depth)
+        {
+            if (!t.gameObject.activeSelf)
+            {
+                return;
+            }
+            sb.Append(' ', depth * 2).Append(t.name);
+            Text text = Existing<Text>(t);
+            TextMesh mesh = Existing<TextMesh>(t);
+            Image image = Existing<Image>(t);
+            if (text != null && !string.IsNullOrEmpty(text.text))
+            {
+                sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+            }
+            if (mesh != null && !string.IsNullOrEmpty(mesh.text))
+            {
+                sb.Append(" \"").Append(mesh.text).Append('"');
+            }
+            if (image != null && image.sprite != null)
+            {
+                sb.Append(" [").Append(image.sprite.name).Append(']');
+            }
+            sb.Append('\n');
+            for (int i = 0; i < t.childCount; i++)
+            {
+                Print(sb, t.GetChild(i), depth + 1);
+            }
+        }
+
+        // The object's own component of an engine type, without adding a placeholder (GetComponent would).
+        static T Existing<T>(Transform t) where T : Component
+        {
+            foreach (T c in t.GetComponentsInChildren<T>())
+            {
+                if (c.transform == t)
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        // An active object by its full path, or the first active one whose path ends with the given path.
+        static GameObject FindActive(string path)
+        {
+            List<Transform> found = new List<Transform>();
+            foreach (GameObject root in EngineLoop.Roots)
+            {
+                Collect(root.transform, root.name, path, found);
+            }
+            return found.Count > 0 ? found[0].gameObject : null;
+        }
+
+        static void Collect(Transform t, string fullPath, string path, List<Transform> found)
+        {
+            if (!t.gameObject.activeSelf)
+            {
+                return;
+            }
+            if (fullPath == path || fullPath.EndsWith("/" + path))
+            {
+                found.Add(t);
+            }
+            for (int i = 0; i < t.childCount; i++)
+            {
+                Transform child = t.GetChild(i);
+                Collect(child, fullPath + "/" + child.name, path, found);
+            }
+        }
+    }
+}
