@@ -1,7 +1,6 @@
 // The start: what Unity would do for the game — point Resources at src/Assets/Resources, start the Loading scene,
 // create the objects of scene "first" that the game cannot make itself, run frames, and take the player's input.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -237,32 +236,41 @@ namespace Host
             return null;
         }
 
-        // An active object by its full path, or the first active one whose path ends with the given path.
+        // The first active object whose path is, or ends with, the given path; "(Clone)" in names may be left out.
         static GameObject FindActive(string path)
         {
-            List<Transform> found = new List<Transform>();
             foreach (GameObject root in EngineLoop.Roots)
             {
-                Collect(root.transform, root.name, path, found);
+                Transform found = Find(root.transform, root.name, path);
+                if (found != null)
+                {
+                    return found.gameObject;
+                }
             }
-            return found.Count > 0 ? found[0].gameObject : null;
+            return null;
         }
 
-        static void Collect(Transform t, string fullPath, string path, List<Transform> found)
+        static Transform Find(Transform t, string fullPath, string path)
         {
             if (!t.gameObject.activeSelf)
             {
-                return;
+                return null;
             }
-            if (fullPath == path || fullPath.EndsWith("/" + path))
+            string plain = fullPath.Replace("(Clone)", string.Empty);
+            if (fullPath == path || plain == path || fullPath.EndsWith("/" + path) || plain.EndsWith("/" + path))
             {
-                found.Add(t);
+                return t;
             }
             for (int i = 0; i < t.childCount; i++)
             {
                 Transform child = t.GetChild(i);
-                Collect(child, fullPath + "/" + child.name, path, found);
+                Transform found = Find(child, fullPath + "/" + child.name, path);
+                if (found != null)
+                {
+                    return found;
+                }
             }
+            return null;
         }
     }
 }

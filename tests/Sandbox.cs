@@ -6,7 +6,7 @@ using System.Runtime.Loader;
 
 namespace Tests
 {
-    // The game keeps its state in static singletons and the engine its scene, so each game test runs in a load
+    // The game keeps its state in static singletons and the engine its scene, so each game session runs in a load
     // context of its own with fresh copies of the game, the engine and this assembly.
     static class Sandbox
     {
@@ -27,25 +27,31 @@ namespace Tests
             }
         }
 
-        // Called first in a test: in the test runner's context it runs the same test method in a new context and
-        // returns true (the caller returns); inside that context it returns false and the test body runs.
-        public static bool Enter(object test, [CallerMemberName] string method = null)
+        // Runs type.method(args) in a new context (an instance method on a new instance) and returns its result.
+        public static object Run(Type type, string method, params object[] args)
         {
-            Type type = test.GetType();
-            if (AssemblyLoadContext.GetLoadContext(type.Assembly) != AssemblyLoadContext.Default)
-            {
-                return false;
-            }
             Context context = new Context();
             try
             {
                 Type copy = context.LoadFromAssemblyPath(type.Assembly.Location).GetType(type.FullName);
-                copy.GetMethod(method).Invoke(Activator.CreateInstance(copy), BindingFlags.DoNotWrapExceptions, null, null, null);
+                MethodInfo m = copy.GetMethod(method);
+                return m.Invoke(m.IsStatic ? null : Activator.CreateInstance(copy), BindingFlags.DoNotWrapExceptions, null, args, null);
             }
             finally
             {
                 context.Unload();
             }
+        }
+
+        // Called first in a test: in the test runner's context it runs the same test method in a new context and
+        // returns true (the caller returns); inside that context it returns false and the test body runs.
+        public static bool Enter(object test, [CallerMemberName] string method = null)
+        {
+            if (AssemblyLoadContext.GetLoadContext(test.GetType().Assembly) != AssemblyLoadContext.Default)
+            {
+                return false;
+            }
+            Run(test.GetType(), method);
             return true;
         }
     }

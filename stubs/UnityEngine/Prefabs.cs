@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Text.Json;
 using UnityEngine.UI;
 
@@ -196,8 +197,8 @@ namespace UnityEngine
             if (s_Types.TryGetValue(name, out Type cached)) return cached;
             Assembly engine = typeof(World).Assembly;
             Type type = engine.GetType(name, false);
-            if (type == null)
-                foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+            if (type == null)   // a project class: look in the assemblies of the engine's load context
+                foreach (Assembly asm in AssemblyLoadContext.GetLoadContext(engine).Assemblies)
                 {
                     if (asm == engine || asm.IsDynamic) continue;
                     type = asm.GetType(name, false);
@@ -206,18 +207,6 @@ namespace UnityEngine
             if (type == null)
                 foreach (Type t in engine.GetTypes())
                     if (t.IsPublic && t.Name == name && typeof(Component).IsAssignableFrom(t)) { type = t; break; }
-            if (type == null)   // an assembly the program references but has not loaded yet
-                foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
-                {
-                    if (asm.IsDynamic) continue;
-                    foreach (AssemblyName refName in asm.GetReferencedAssemblies())
-                    {
-                        try { type = Assembly.Load(refName).GetType(name, false); }
-                        catch (Exception e) when (e is FileNotFoundException || e is FileLoadException || e is BadImageFormatException) { }
-                        if (type != null) break;
-                    }
-                    if (type != null) break;
-                }
             if (type == null)
                 throw Fail(path, "unknown component type '" + name + "' (give a project class by its full name, namespace.Name, or an engine class name)");
             if (!typeof(Component).IsAssignableFrom(type)) throw Fail(path, "'" + name + "' is not a component");

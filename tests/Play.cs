@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using Host;
+using UnityEngine;
+
+namespace Tests
+{
+    // Starts the game the way the host does, inside a sandbox context.
+    static class Play
+    {
+        public static StringWriter Log;
+
+        public static string NewDataFolder()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "clawgame-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        public static GameHost Start(string data = null, RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
+        {
+            Log = new StringWriter();
+            return GameHost.Start(data ?? NewDataFolder(), platform, Log);
+        }
+
+        // The text shown at path, as `show` prints it: the part in quotes on its first line.
+        public static string Text(this GameHost host, string path)
+        {
+            string line = host.Execute("show " + path).Split('\n')[0];
+            int start = line.IndexOf('"');
+            return start < 0 ? null : line.Substring(start + 1, line.LastIndexOf('"') - start - 1);
+        }
+    }
+}
