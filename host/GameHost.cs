@@ -85,8 +85,21 @@ namespace Host
             return go;
         }
 
-        // Runs one command line and returns what it prints. Returns null for quit.
+        // Runs one command line and returns what it prints. Returns null for quit, and for the command during which
+        // the game called Application.Quit (the debug button Delete does): the player then quits, as on quit.
         public string Execute(string line)
+        {
+            bool running = !EngineLoop.QuitRequested;
+            string output = Run(line);
+            if (running && EngineLoop.QuitRequested && output != null)
+            {
+                EngineLoop.Quit();
+                return null;
+            }
+            return output;
+        }
+
+        string Run(string line)
         {
             string[] args = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             if (args.Length == 0)
