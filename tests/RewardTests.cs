@@ -70,7 +70,7 @@ namespace Tests
             for (int i = 1; i <= 3; i++)
             {
                 host.Execute("click Task" + i + "/RewardBtn");
-                Assert.StartsWith("[Diamond]", host.Execute("show ShowFrame/Prize/Image").Split(' ')[1]);
+                Assert.EndsWith("[Diamond]\n", host.Execute("show ShowReward/ShowFrame/Prize/Image"));
                 host.Execute("click ShowReward/ShowFrame/Button");
             }
             Assert.Equal(diamonds + 1 + 1 + 2, (int)Data.Get(ValueType.Diamond));
@@ -106,7 +106,7 @@ namespace Tests
         }
 
         [Fact]
-        public void The_rare_doll_ad_shows_after_two_rounds_past_level_6_and_adds_a_rare_doll_to_the_next_round()
+        public void The_rare_doll_ad_shows_after_two_rounds_past_level_6_and_is_spent_by_the_next_round()
         {
             if (Sandbox.Enter(this)) return;
             GameHost host = Player();
@@ -133,6 +133,13 @@ namespace Tests
             Assert.Equal(2, (int)Data.Get(ValueType.AdsGetRareDoll));
         }
 
+        // The prize the wheel stopped on (six sectors of 60 degrees), as the prize frame's sprite.
+        static string WheelPrize()
+        {
+            float angle = UnityEngine.GameObject.Find("Lottery(Clone)/LotteryFrame/Lottery").transform.localEulerAngles.z;
+            return "Prize_" + "134265"[(int)(angle / 60f)];
+        }
+
         [Fact]
         public void The_free_spin_and_the_ad_spin_turn_the_wheel_and_pay_a_prize()
         {
@@ -146,12 +153,14 @@ namespace Tests
             host.Execute("click LotteryFrame/Button2");
             host.Execute("wait 8");
             Assert.NotEqual("", host.Text("Lottery/ShowFrame/Desc"));
+            Assert.EndsWith("[" + WheelPrize() + "]\n", host.Execute("show Lottery/ShowFrame/Prize/Image"));
             Assert.NotEqual(before, Wealth());
             host.Execute("click Lottery/ShowFrame/Button");
 
             before = Wealth();
             host.Execute("click LotteryFrame/Button1");
             host.Execute("wait 12");
+            Assert.EndsWith("[" + WheelPrize() + "]\n", host.Execute("show Lottery/ShowFrame/Prize/Image"));
             Assert.NotEqual(before, Wealth());
             Assert.Equal("0", host.Text("LotteryFrame/Left/Num"));
             Assert.EndsWith("is not interactable\n", host.Execute("click LotteryFrame/Button1"));
