@@ -171,7 +171,7 @@ namespace Host
         }
 
         // The screen as text: every active object under path (or the whole scene), indented by depth, with its
-        // Text/TextMesh text in quotes and its Image sprite in brackets.
+        // Text/TextMesh text in quotes and its Image sprite in brackets (a TextMesh or Image only while it is drawn).
         string Show(string path)
         {
             StringBuilder sb = new StringBuilder();
@@ -208,11 +208,12 @@ namespace Host
             {
                 sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
             }
-            if (mesh != null && !string.IsNullOrEmpty(mesh.text))
+            Renderer renderer = Existing<Renderer>(t);
+            if (mesh != null && !string.IsNullOrEmpty(mesh.text) && (renderer == null || renderer.enabled))
             {
                 sb.Append(" \"").Append(mesh.text).Append('"');
             }
-            if (image != null && image.sprite != null)
+            if (image != null && image.enabled && image.sprite != null)
             {
                 sb.Append(" [").Append(image.sprite.name).Append(']');
             }
