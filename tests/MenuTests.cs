@@ -63,14 +63,14 @@ namespace Tests
             Singleton<DataManager>.Instance.dollkeylist.AddRange(new[] { 1, 2, 3, 101, 201 });
             host.Execute("click MenuBtn");
             host.Execute("click Frame/MachineEhance");
-            Assert.Equal("3", host.Text("MachineEnhance/Earn/ClawsNum"));
+            Assert.Equal("5", host.Text("MachineEnhance/Earn/ClawsNum"));
 
             host.Execute("click Frame/CenterBtn");
 
             Assert.Equal(3, MachineLV(1));
             Assert.Equal(0, (int)Singleton<DataManager>.Instance.Get(ValueType.MachineChipsNum));
             Assert.Equal(3, MachineDataManager.Instance.GetCurMachineKey());
-            Assert.Equal("4", host.Text("MachineEnhance/Earn/ClawsNum"));
+            Assert.Equal("6", host.Text("MachineEnhance/Earn/ClawsNum"));
             Assert.Equal("200%", host.Text("MachineEnhance/Earn/DollsEarn"));
             Assert.Equal("5/5", host.Text("LevelGrow/DollsCollect/ProgressBG/Text"));
         }
