@@ -227,7 +227,6 @@ namespace Tests
             host.Execute("click Energy/Button");
             host.Execute("click Frame/WatchAD");
             host.Execute("wait 4");
-            host.Execute("click BuyResource/Close");
             Assert.Equal(0, (int)dm.Get(ValueType.FreeLottery));
             Assert.Equal(4, (int)dm.Get(ValueType.GetPowerByADTimes));
             Assert.True(Visible(host, "TipsList/MissionReward"));
