@@ -952,6 +952,7 @@ namespace DaldeTro
         {
             base.OnPanelShow();
             Singleton<TipsManager>.Instance.Regist(this);
+            Singleton<TimeDataManager>.Instance.Regist(this);
 
             CheckGuideRegist(GuideType.BasicGuide);
             CheckGuideRegist(GuideType.RareDollGuide);
@@ -969,6 +970,7 @@ namespace DaldeTro
             InnerTimerHelper.RemoveTimer(Singleton<TimerManager>.Instance, ref m_iStartEffTimerID);
             InnerTimerHelper.RemoveTimer(Singleton<TimerManager>.Instance, ref m_iGuideTimerID);
             Singleton<TipsManager>.Instance.Deregist(this);
+            Singleton<TimeDataManager>.Instance.Deregist(this);
         }
 
         private void StartGame()
