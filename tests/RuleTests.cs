@@ -46,5 +46,20 @@ namespace Tests
             Assert.True(paid > 0);
             Assert.Equal(diamonds + paid, Singleton<DataManager>.Instance.GetDiamondNum());
         }
+
+        [Fact]
+        public void Only_a_critical_claw_counts_for_the_critical_claw_mission()
+        {
+            if (Sandbox.Enter(this)) return;
+            Play.Start();
+            MissionManager missions = Singleton<MissionManager>.Instance;
+            missions.m_allMissions.Clear();
+            missions.GetAllMission("CritcalCraw|0_0_2_Diamond_5_1");
+
+            Singleton<ItemsManager>.Instance.AddItem(1, CriticalType.None);
+            Singleton<ItemsManager>.Instance.AddItem(2, CriticalType.Small);
+
+            Assert.Equal(1, missions.m_allMissions[0].GetCurAmount());
+        }
     }
 }

@@ -89,6 +89,10 @@ public class ComposeItem : MonoBehaviour
         m_iLevel = level;
         Refresh();
         MonoSingleton<DollManager>.Instance.ItemChange(this);
+        if (type != CriticalType.None)
+        {
+            Singleton<MissionManager>.Instance.OnMissionChanged(MissionType.CritcalCraw);
+        }
     }
 
     public void LevelUp()
