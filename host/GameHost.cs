@@ -53,10 +53,13 @@ namespace Host
             }
             new GameObject("SDKHandler").AddComponent<SDKHandler>();
 
-            Box2D("Down", "Wall", new Vector3(0f, -2.8f, 0f), new Vector2(4.6f, 0.4f), false);
-            Box2D("LeftWall", "Wall", new Vector3(-2.4f, 0f, 0f), new Vector2(0.2f, 10f), false);
-            Box2D("RightWall", "Wall", new Vector3(2.4f, 0f, 0f), new Vector2(0.2f, 10f), false);
-            Box2D("DeadLine", "Untagged", new Vector3(0f, 1.9f, 0f), new Vector2(4.6f, 0.2f), true).AddComponent<DeadLine>();
+            // The claws not aimed by the finger spread past the side walls (DollManager.ImageOnDrag clamps only the
+            // aimed one), so the board and the dead line reach as far; the walls only send claws back up (triggers:
+            // a doll dropped on one must not rest on top of it).
+            Box2D("Down", "Wall", new Vector3(0f, -2.8f, 0f), new Vector2(13f, 0.4f), false);
+            Box2D("LeftWall", "Wall", new Vector3(-2.4f, 0f, 0f), new Vector2(0.2f, 10f), true);
+            Box2D("RightWall", "Wall", new Vector3(2.4f, 0f, 0f), new Vector2(0.2f, 10f), true);
+            Box2D("DeadLine", "Untagged", new Vector3(0f, 1.9f, 0f), new Vector2(13f, 0.2f), true).AddComponent<DeadLine>();
 
             GameObject sell = new GameObject("Sell");
             sell.tag = "Sell";
