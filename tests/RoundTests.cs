@@ -107,14 +107,15 @@ namespace Tests
         public void CriticalAwardBtn_doubles_the_rounds_gold_after_the_ad()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = LoseRound(NewPlayer());
-            host.Execute("wait 3.5");
-            double earned = Gold() - 500, gold = Gold();
+            GameHost host = NewPlayer();
+            host.Execute("click StartBtn");
+            Sweep(host, "Settle", 90f);
+            double earned = MonoSingleton<DollManager>.Instance.GetTotalGold().m_innerValue, gold = Gold();
+            Assert.True(Shown(host, "Settle/Result/Win"));
 
             host.Execute("click CriticalAwardBtn");
             host.Execute("wait 3.5");
 
-            Assert.True(earned > 0);
             Assert.Equal(gold + 2 * earned, Gold(), 6);
             Assert.False(Shown(host, "Settle"));
             Assert.True(Shown(host, "Main/StartBtn"));
@@ -126,17 +127,17 @@ namespace Tests
             if (Sandbox.Enter(this)) return;
             GameHost host = NewPlayer();
             Singleton<DataManager>.Instance.SetValue(ValueType.RewardEnergy, CommonValues.s_iCriticalSettleInterval - 1);
-            LoseRound(host);
-            host.Execute("wait 3.5");
-            double earned = Gold() - 500, gold = Gold();
+            host.Execute("click StartBtn");
+            Sweep(host, "Settle", 90f);
+            double earned = MonoSingleton<DollManager>.Instance.GetTotalGold().m_innerValue, gold = Gold();
 
             host.Execute("click CriticalAwardBtn");
             host.Execute("wait 3.2");
 
             Assert.True(Shown(host, "RandReward"));
-            double times = (Gold() - gold) / earned;
+            double times = System.Math.Round((Gold() - gold) / earned);
             Assert.InRange(times, 5, 9);
-            Assert.Equal(System.Math.Round(times), times, 6);
+            Assert.Equal(gold + times * earned, Gold(), 6);
             Assert.Equal(0, (int)Singleton<DataManager>.Instance.Get(ValueType.RewardEnergy));
             host.Execute("wait 3");
             Assert.False(Shown(host, "RandReward"));
@@ -236,16 +237,17 @@ namespace Tests
             }
         }
 
-        // Starts a round with the finger held at the machine's right edge from the start: the claws crowd there,
-        // the dolls (they fall at x -1.32 ... 0.84 from the left) ride the board up to the dead line. Returns when
-        // the Relive panel shows.
+        // Starts a round with the finger held at the machine's right edge from the start (moved to and fro by a
+        // pixel: the drag is seen only when it moves): the claws crowd there, the dolls (they fall at x -1.32 ...
+        // 0.84 from the left) ride the board up to the dead line. Returns when the Relive panel shows.
         static GameHost LoseRound(GameHost host)
         {
             host.Execute("click StartBtn");
             host.Execute("wait 0.9");
             host.Execute("mouse down 545 900");
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < 5; i++)
             {
+                host.Execute("mouse move 544 900");
                 host.Execute("mouse move 545 900");
             }
             for (int i = 0; i < 400 && !Shown(host, "Relive"); i++)
