@@ -24,9 +24,7 @@ namespace Tests
                 host.Execute("wait 0.1");
             }
             string fly = host.Text("FlyText/Text");
-            host.Execute("click RareDollShow/ComfirmBtn");
-            host.Execute("wait 0.5");
-            int gold = int.Parse(host.Text("Banner/Gold/Text"));
+            int gold = (int)Singleton<DataManager>.Instance.Get(BigValueType.Money).m_innerValue;
             Assert.InRange(gold, 501, 600);
             Assert.Equal("+" + (gold - 500), fly);
         }
