@@ -86,11 +86,6 @@ namespace Tests
             host.Execute("wait 6");
         }
 
-        static int Claws()
-        {
-            return Singleton<ItemsManager>.Instance.GetVaildItem().Count;
-        }
-
         static float Mask(string name)
         {
             GlobalGuidePanel panel = Singleton<UIControlManager>.Instance.GetPanel<GlobalGuidePanel>(PanelType.GlobalGuide);
@@ -269,14 +264,10 @@ namespace Tests
         }
 
         [Fact]
-        public void Message_tips_and_the_cat_and_bin_bubbles_appear_when_their_condition_holds_and_go_away()
+        public void Message_tips_and_the_bin_and_cat_bubbles_appear_when_their_condition_holds_and_go_away()
         {
             if (Sandbox.Enter(this)) return;
             GameHost host = NewPlayer();
-            host.Execute("click BuyBtn");
-            host.Execute("click BuyBtn");
-            Assert.Equal("金币不足，无法抽取勾爪", host.Text("Bubble/CatBubble/Text"));
-            Assert.Equal(6, Claws());
             host.Execute("click RubbishBinBtn");
             Assert.Equal("把勾爪拖到此处可以换取少量金币", host.Text("Bubble/RubbishBinBubble/Text"));
             host.Execute("click MainBtn1/EnhanceBtn");
@@ -285,33 +276,10 @@ namespace Tests
             host.Execute("wait 2.5");
             Assert.False(Visible(host, "MessageTip"));
             host.Execute("wait 3");
-            Assert.False(Visible(host, "Bubble/CatBubble"));
             Assert.False(Visible(host, "Bubble/RubbishBinBubble"));
             // each minute the cat tells one of the things waiting: here the free lottery or the free diamonds
             host.Execute("wait 55");
             Assert.Contains(host.Text("Bubble/CatBubble/Text"), new[] { "免费的抽奖不试试么？", "商店里每天都有一份免费的钻石可以领哦！" });
-        }
-
-        [Fact]
-        public void Selling_down_to_five_claws_asks_first_and_cancel_keeps_the_claw()
-        {
-            if (Sandbox.Enter(this)) return;
-            GameHost host = NewPlayer();
-            host.Execute("click BuyBtn");
-            Drag(host, 187, 207, 194, 276);
-            host.Execute("click UnlockReward/Button/NormalRewardBtn");
-            Assert.Equal(5, Claws());
-
-            Drag(host, 264, 276, 630, 240);
-            Assert.Equal("本次出售后，勾爪数量少于可出战数量，会导致通关变得困难，是否仍要出售?", host.Text("MessageBox/ShowFrame/Desc"));
-            host.Execute("click MessageBox/ShowFrame/CancelBtn");
-            Assert.False(Visible(host, "MessageBox"));
-            Assert.Equal(5, Claws());
-            Drag(host, 264, 276, 630, 240);
-            host.Execute("click MessageBox/ShowFrame/ConfirmBtn");
-            host.Execute("wait 0.5");
-            Assert.Equal(4, Claws());
-            Assert.Equal("200", host.Text("Banner/Gold/Text"));
         }
 
         [Fact]

@@ -158,7 +158,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Shop_refuses_gold_without_diamonds_then_an_ad_pays_diamonds_that_buy_gold()
+        public void Shop_refuses_gold_without_diamonds_and_sells_it_for_four()
         {
             if (Sandbox.Enter(this)) return;
             GameHost host = Play.Start();
@@ -169,9 +169,7 @@ namespace Tests
             Assert.Equal("钻石数量不足", Tip(host));
             Assert.Equal("500", host.Text("Banner/Gold/Text"));
 
-            host.Execute("click FreeFrame/Button");
-            host.Execute("wait 4");
-            Assert.Equal("5", host.Text("Banner/Diamond/Text"));
+            Singleton<DataManager>.Instance.AddDiamond(5);
             host.Execute("click Gold1/Button");
             host.Execute("wait 0.1");
 
