@@ -92,9 +92,8 @@ namespace Host
         // the game called Application.Quit (the debug button Delete does): the player then quits, as on quit.
         public string Execute(string line)
         {
-            bool running = !EngineLoop.QuitRequested;
             string output = Run(line);
-            if (running && EngineLoop.QuitRequested && output != null)
+            if (output != null && EngineLoop.QuitRequested)
             {
                 EngineLoop.Quit();
                 return null;
