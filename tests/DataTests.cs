@@ -31,7 +31,7 @@ namespace Tests
         {
             Play.Start(data);
             DataManager dm = Singleton<DataManager>.Instance;
-            return string.Join(" ", dm.Get(ValueType.Diamond), dm.Get(BigValueType.Money).ToIntString(), dm.Get<int>(ValueType.ChipState, 3),
+            return string.Join(" ", (int)dm.Get(ValueType.Diamond), dm.Get(BigValueType.Money).ToIntString(), dm.Get<int>(ValueType.ChipState, 3),
                 dm.Get<int, int>(ValueType.MachineLV, 2), dm.dollkeylist.Contains(101), dm.m_nextEggTime == s_eggTime,
                 Singleton<ItemsManager>.Instance.GetMaxLevel(), Singleton<ItemsManager>.Instance.GetVaildItem().Count);
         }

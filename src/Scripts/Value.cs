@@ -50,16 +50,6 @@ public struct Value
         return a.m_iInnerValue > b.m_iInnerValue;
     }
 
-    public static bool operator <=(Value a, Value b)
-    {
-        return a.m_iInnerValue <= b.m_iInnerValue;
-    }
-
-    public static bool operator >=(Value a, Value b)
-    {
-        return a.m_iInnerValue >= b.m_iInnerValue;
-    }
-
     public override bool Equals(object obj)
     {
         return obj is Value && ((Value)obj).m_iInnerValue == m_iInnerValue;
@@ -68,10 +58,5 @@ public struct Value
     public override int GetHashCode()
     {
         return m_iInnerValue.GetHashCode();
-    }
-
-    public override string ToString()
-    {
-        return m_iInnerValue.ToString();
     }
 }
