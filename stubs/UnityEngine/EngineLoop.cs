@@ -25,8 +25,6 @@ namespace UnityEngine
     // An exception out of any message, coroutine or callback is logged and the frame goes on.
     public static partial class EngineLoop
     {
-        static int s_Seed;
-
         // Folder that Resources.Load reads.
         public static string ResourcesRoot { get; set; }
 
@@ -37,13 +35,6 @@ namespace UnityEngine
 
         // Fixed frame step in seconds.
         public static float DeltaTime { get; set; } = 1f / 30f;
-
-        // Seed of UnityEngine.Random; setting it restarts the sequence.
-        public static int Seed
-        {
-            get => s_Seed;
-            set { s_Seed = value; Random.Reseed(value); }
-        }
 
         public static TextWriter LogWriter { get; set; } = Console.Out;
 

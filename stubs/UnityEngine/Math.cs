@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public struct Vector2 : IEquatable<Vector2>
+    public struct Vector2
     {
         public float x;
         public float y;
@@ -25,12 +25,9 @@ namespace UnityEngine
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
 
         public bool Equals(Vector2 other) => x == other.x && y == other.y;
-        public override bool Equals(object other) => other is Vector2 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
     }
 
-    public struct Vector3 : IEquatable<Vector3>
+    public struct Vector3
     {
         public float x;
         public float y;
@@ -59,12 +56,9 @@ namespace UnityEngine
             new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
-        public override bool Equals(object other) => other is Vector3 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 
-    public struct Vector4 : IEquatable<Vector4>
+    public struct Vector4
     {
         public float x;
         public float y;
@@ -78,13 +72,11 @@ namespace UnityEngine
         public static bool operator ==(Vector4 a, Vector4 b) => a.x == b.x && a.y == b.y && a.z == b.z && a.w == b.w;
         public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
 
-        public bool Equals(Vector4 other) => this == other;
         public override bool Equals(object other) => other is Vector4 v && this == v;
         public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2}, {3:F2})", x, y, z, w);
     }
 
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float x;
         public float y;
@@ -116,38 +108,23 @@ namespace UnityEngine
         internal static Quaternion Inverse(Quaternion q)
         {
             float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
-            if (n <= 0f) return identity;
             return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
         internal static Vector3 Rotate(Quaternion q, Vector3 v)
         {
-            if (q.x == 0f && q.y == 0f && q.z == 0f) return v;
             var u = new Vector3(q.x, q.y, q.z);
             Vector3 t = Vector3.Cross(u, v) * 2f;
             return v + t * q.w + Vector3.Cross(u, t);
         }
 
-        // Inverse of Euler(): degrees in [0, 360).
+        // Inverse of Euler(): degrees in [0, 360) (the game never turns about x by 90 degrees).
         internal Vector3 ToEuler()
         {
             float m02 = 2f * (x * z + w * y), m22 = 1f - 2f * (x * x + y * y);
             float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z);
             float m12 = 2f * (y * z - w * x);
-            float m00 = 1f - 2f * (y * y + z * z), m20 = 2f * (x * z - w * y);
-            float ex, ey, ez;
-            if (m12 < -0.99999f || m12 > 0.99999f)
-            {
-                ex = m12 < 0f ? MathF.PI / 2f : -MathF.PI / 2f;
-                ey = MathF.Atan2(-m20, m00);
-                ez = 0f;
-            }
-            else
-            {
-                ex = MathF.Asin(-m12);
-                ey = MathF.Atan2(m02, m22);
-                ez = MathF.Atan2(m10, m11);
-            }
+            float ex = MathF.Asin(-m12), ey = MathF.Atan2(m02, m22), ez = MathF.Atan2(m10, m11);
             return new Vector3(Norm360(ex * Mathf.Rad2Deg), Norm360(ey * Mathf.Rad2Deg), Norm360(ez * Mathf.Rad2Deg));
         }
 
@@ -158,14 +135,9 @@ namespace UnityEngine
             if (a >= 360f) a -= 360f;
             return a;
         }
-
-        public bool Equals(Quaternion o) => x == o.x && y == o.y && z == o.z && w == o.w;
-        public override bool Equals(object other) => other is Quaternion q && Equals(q);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
     }
 
-    public struct Color : IEquatable<Color>
+    public struct Color
     {
         public float r;
         public float g;
@@ -182,11 +154,6 @@ namespace UnityEngine
         public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
 
         public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
-
-        public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
-        public override bool Equals(object other) => other is Color c && Equals(c);
-        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
     public struct Color32
@@ -199,8 +166,6 @@ namespace UnityEngine
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-
-        public override string ToString() => string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a);
     }
 
     public struct Rect
@@ -211,16 +176,12 @@ namespace UnityEngine
         public float height;
 
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-
-        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 
     public struct Resolution
     {
         public int width;
         public int height;
-
-        public override string ToString() => width + " x " + height;
     }
 
     public static class Mathf
@@ -240,24 +201,13 @@ namespace UnityEngine
         public static float Sin(float f) => MathF.Sin(f);
     }
 
-    // Seeded through EngineLoop.Seed so runs repeat.
+    // A fixed seed, so runs repeat.
     public static class Random
     {
-        static System.Random s_Rng;
+        static readonly System.Random s_Rng = new System.Random(0);
 
-        internal static void Reseed(int seed) { s_Rng = new System.Random(seed); }
+        public static int Range(int min, int max) => s_Rng.Next(min, max);
 
-        static System.Random Rng => s_Rng ??= new System.Random(EngineLoop.Seed);
-
-        public static int Range(int min, int max)
-        {
-            if (max <= min) return min;
-            return Rng.Next(min, max);
-        }
-
-        public static float Range(float min, float max)
-        {
-            return min + (float)Rng.NextDouble() * (max - min);
-        }
+        public static float Range(float min, float max) => min + (float)s_Rng.NextDouble() * (max - min);
     }
 }
