@@ -1,12 +1,11 @@
 // Stand-in for the Unity engine (not available here): Time, Screen, Application, Debug, PlayerPrefs.
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 
 namespace UnityEngine
 {
-    // Set by the frame loop (fixed step, so runs repeat). deltaTime = EngineLoop.DeltaTime * timeScale, and time adds
+    // Set by the frame loop (fixed step, so runs repeat). deltaTime = EngineLoop.DeltaTime * timeScale, and s_Time adds
     // it up (game time: coroutine waits and physics freeze at timeScale 0); realtimeSinceStartup is the unscaled sum of
     // the steps (frameCount * DeltaTime).
     public static class Time
@@ -16,25 +15,19 @@ namespace UnityEngine
         internal static int s_FrameCount;
         static double s_GameTime;
         static double s_RealTime;
-        static float s_TimeScale = 1f;
 
         public static float deltaTime => s_DeltaTime;
-        public static float time => s_Time;
         public static float realtimeSinceStartup => (float)s_RealTime;
         public static int frameCount => s_FrameCount;
 
-        public static float timeScale
-        {
-            get => s_TimeScale;
-            set => s_TimeScale = value > 0f ? value : 0f;
-        }
+        public static float timeScale { get; set; } = 1f;
 
         // Called by the frame loop at the start of each frame.
         internal static void Advance(float step)
         {
             s_FrameCount++;
             s_RealTime += step;
-            s_DeltaTime = step * s_TimeScale;
+            s_DeltaTime = step * timeScale;
             s_GameTime += s_DeltaTime;
             s_Time = (float)s_GameTime;
         }
@@ -53,16 +46,13 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        WindowsEditor = 7,
         Android = 11,
         LinuxPlayer = 13,
     }
 
     public static class Application
     {
-        public static string persistentDataPath =>
-            EngineLoop.PersistentDataPath ?? throw new InvalidOperationException(
-                "EngineLoop.PersistentDataPath must be set before the game reads Application.persistentDataPath");
+        public static string persistentDataPath => EngineLoop.PersistentDataPath;
 
         public static bool isPlaying => true;
 
@@ -111,14 +101,10 @@ namespace UnityEngine
 
         static void Save()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             var lines = new List<string>();
             foreach (KeyValuePair<string, string> kv in Values) lines.Add(kv.Key + "=" + kv.Value);
             File.WriteAllLines(FilePath, lines);
         }
-
-        // Forget what was read (the host or a test changed PersistentDataPath).
-        internal static void Reset() { s_Values = null; }
 
         public static int GetInt(string key)
         {
@@ -130,12 +116,6 @@ namespace UnityEngine
         {
             Values["int:" + key] = value.ToString(CultureInfo.InvariantCulture);
             Save();
-        }
-
-        public static float GetFloat(string key)
-        {
-            if (Values.TryGetValue("float:" + key, out string s) && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v)) return v;
-            return 0f;
         }
 
         public static void SetFloat(string key, float value)

@@ -23,7 +23,7 @@ namespace UnityEngine
     //   8. pending SceneManager.LoadScene: the previous scene's objects except DontDestroyOnLoad ones are destroyed,
     //      then SceneLoaded(name) is raised
     // An exception out of any message, coroutine or callback is logged and the frame goes on.
-    public static partial class EngineLoop
+    public static class EngineLoop
     {
         // Folder that Resources.Load reads.
         public static string ResourcesRoot { get; set; }
@@ -34,7 +34,7 @@ namespace UnityEngine
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.LinuxPlayer;
 
         // Fixed frame step in seconds.
-        public static float DeltaTime { get; set; } = 1f / 30f;
+        internal const float DeltaTime = 1f / 30f;
 
         public static TextWriter LogWriter { get; set; } = Console.Out;
 
@@ -74,7 +74,6 @@ namespace UnityEngine
         // ends even while Time.timeScale is 0. Stops early once the game called Application.Quit().
         public static void Run(float seconds)
         {
-            if (!(DeltaTime > 0f)) throw new InvalidOperationException("EngineLoop.DeltaTime must be positive");
             int frames = (int)Math.Ceiling(seconds / DeltaTime - 1e-4);
             for (int i = 0; i < frames && !QuitRequested; i++) Step();
         }

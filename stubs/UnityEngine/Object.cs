@@ -301,7 +301,7 @@ namespace UnityEngine
         internal readonly IEnumerator m_Routine;
         internal readonly string m_MethodName;
         internal bool m_Done;
-        internal float m_WakeTime;           // WaitForSeconds: resume when Time.time >= this
+        internal float m_WakeTime;           // WaitForSeconds: resume when Time.s_Time >= this
         internal Coroutine m_WaitFor;        // yield return another coroutine
         internal AsyncOperation m_WaitOp;    // yield return an AsyncOperation
         internal int m_LastStepFrame;

@@ -248,7 +248,7 @@ namespace UnityEngine
             if (!more) { EndCoroutine(co); return; }
             switch (co.m_Routine.Current)
             {
-                case WaitForSeconds w: co.m_WakeTime = Time.time + w.m_Seconds; break;
+                case WaitForSeconds w: co.m_WakeTime = Time.s_Time + w.m_Seconds; break;
                 case Coroutine other: co.m_WaitFor = other; break;
                 case AsyncOperation op: co.m_WaitOp = op; break;
             }
@@ -265,7 +265,7 @@ namespace UnityEngine
                 if (co.m_LastStepFrame == Time.frameCount) continue;
                 if (co.m_WaitFor != null && !co.m_WaitFor.m_Done) continue;
                 if (co.m_WaitOp != null && !co.m_WaitOp.m_IsDone) continue;
-                if (Time.time + 1e-4f < co.m_WakeTime) continue;
+                if (Time.s_Time + 1e-4f < co.m_WakeTime) continue;
                 StepCoroutine(co);
             }
         }
