@@ -32,7 +32,7 @@ namespace UnityEngine
     // Paths are relative to EngineLoop.ResourcesRoot, without extension. Every asset is cached per (kind, path),
     // so the same path returns the same object.
     // - TextAsset: the file <ResourcesRoot>/<path>.<any extension> (null if there is none).
-    // - Sprite, Texture/Texture2D, AudioClip (1 s), SpriteAtlas: a blank placeholder named after the path.
+    // - Sprite, Texture/Texture2D, AudioClip, SpriteAtlas: a blank placeholder named after the path.
     // - GameObject: the prefab built from the prefab list if it has the path, else a blank object named after the
     //   last path segment. Either way an asset: not in the scene, only for Instantiate.
     // Non-generic Load(path), the plain rule: a path starting "Sound/" or "BGM/" is an AudioClip; else the prefab
@@ -86,7 +86,7 @@ namespace UnityEngine
                     return file == null ? null : new TextAsset(last, File.ReadAllBytes(file));
                 case "Sprite": return new Sprite(path);
                 case "Texture": return new Texture2D(path);
-                case "AudioClip": return new AudioClip(path, 1f);
+                case "AudioClip": return new AudioClip(path);
                 case "SpriteAtlas": return new SpriteAtlas(path);
             }
             return null;
