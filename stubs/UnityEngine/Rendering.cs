@@ -38,11 +38,7 @@ namespace UnityEngine
                                w.z - c.z);
         }
 
-        public Ray ScreenPointToRay(Vector3 p)
-        {
-            Vector3 w = ScreenToWorldPoint(p);
-            return new Ray(new Vector3(w.x, w.y, transform.position.z), new Vector3(0f, 0f, 1f));
-        }
+        public Ray ScreenPointToRay(Vector3 p) => new Ray(ScreenToWorldPoint(p));
     }
 
     public enum RenderMode

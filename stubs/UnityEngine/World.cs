@@ -36,7 +36,6 @@ namespace UnityEngine
             if (t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) return null;
             if (t == typeof(Renderer)) return typeof(MeshRenderer);
             if (t == typeof(Collider2D)) return typeof(BoxCollider2D);
-            if (t == typeof(Collider)) return typeof(BoxCollider);
             return t.IsAbstract ? null : t;
         }
 
