@@ -43,26 +43,23 @@ namespace UnityEngine
 
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
         ScreenSpaceCamera = 1,
-        WorldSpace = 2,
     }
 
+    // Nothing is drawn here: what is set only for drawing (canvas, sorting, colors, sizes, property blocks, animator
+    // states) is not kept.
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public int sortingOrder { get; set; }
+        public RenderMode renderMode { set { } }
+        public Camera worldCamera { set { } }
+        public float planeDistance { set { } }
+        public int sortingOrder { set { } }
     }
 
     public class Renderer : Component
     {
         internal bool m_Enabled = true;
-        internal int m_SortingOrder;
-        internal string m_SortingLayerName = "Default";
         internal Material m_Material;
-        internal MaterialPropertyBlock m_PropertyBlock;
 
         public bool enabled
         {
@@ -70,39 +67,19 @@ namespace UnityEngine
             set => m_Enabled = value;
         }
 
-        public int sortingOrder
-        {
-            get => m_SortingOrder;
-            set => m_SortingOrder = value;
-        }
+        public int sortingOrder { set { } }
 
-        public string sortingLayerName
-        {
-            get => m_SortingLayerName;
-            set => m_SortingLayerName = value;
-        }
+        public string sortingLayerName { set { } }
 
         // Each renderer has its own material (Unity's .material makes a per-renderer copy too).
         public Material material => m_Material ??= new Material("Default Material");
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            m_PropertyBlock = properties == null ? null : new MaterialPropertyBlock(properties);
-        }
-
-        internal override void AfterCopy(Component original, Cloner cloner)
-        {
-            var src = (Renderer)original;
-            if (src.m_Material != null) m_Material = new Material(src.m_Material);
-            if (src.m_PropertyBlock != null) m_PropertyBlock = new MaterialPropertyBlock(src.m_PropertyBlock);
-        }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
     }
 
     public sealed class SpriteRenderer : Renderer
     {
         internal Sprite m_Sprite;
-        internal Color m_Color = Color.white;
-        internal Vector2 m_Size = new Vector2(1f, 1f);
 
         public Sprite sprite
         {
@@ -110,17 +87,9 @@ namespace UnityEngine
             set => m_Sprite = value;
         }
 
-        public Color color
-        {
-            get => m_Color;
-            set => m_Color = value;
-        }
+        public Color color { set { } }
 
-        public Vector2 size
-        {
-            get => m_Size;
-            set => m_Size = value;
-        }
+        public Vector2 size { set { } }
     }
 
     public sealed class MeshRenderer : Renderer
@@ -140,7 +109,6 @@ namespace UnityEngine
     public sealed class TextMesh : Component
     {
         internal string m_Text = "";
-        internal Color m_Color = Color.white;
 
         public string text
         {
@@ -148,11 +116,7 @@ namespace UnityEngine
             set => m_Text = value;
         }
 
-        public Color color
-        {
-            get => m_Color;
-            set => m_Color = value;
-        }
+        public Color color { set { } }
     }
 
     public class Texture : Object
@@ -167,15 +131,12 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        readonly Texture2D m_Texture;
-
         internal Sprite(string name)
         {
             this.name = name;
-            m_Texture = new Texture2D(name);
         }
 
-        public Texture2D texture => m_Texture;
+        public Texture2D texture => new Texture2D(name);
     }
 
     public sealed class Material : Object
@@ -184,12 +145,6 @@ namespace UnityEngine
 
         internal Material(string name) { this.name = name; }
 
-        internal Material(Material source)
-        {
-            name = source.name;
-            foreach (KeyValuePair<string, float> kv in source.m_Floats) m_Floats[kv.Key] = kv.Value;
-        }
-
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
 
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
@@ -197,30 +152,14 @@ namespace UnityEngine
 
     public sealed class MaterialPropertyBlock
     {
-        internal readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-        internal readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+        public void SetTexture(string name, Texture value) { }
 
-        public MaterialPropertyBlock() { }
-
-        internal MaterialPropertyBlock(MaterialPropertyBlock source)
-        {
-            foreach (KeyValuePair<string, Texture> kv in source.m_Textures) m_Textures[kv.Key] = kv.Value;
-            foreach (KeyValuePair<string, Color> kv in source.m_Colors) m_Colors[kv.Key] = kv.Value;
-        }
-
-        public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
-
-        public void SetColor(string name, Color value) { m_Colors[name] = value; }
+        public void SetColor(string name, Color value) { }
     }
 
     public sealed class Animator : Behaviour
     {
-        internal string m_LastState;
-
-        public void Play(string stateName) { m_LastState = stateName; }
-
-        // Stand-in only (not Unity API): the state last passed to Play, for the host and tests.
-        public string LastState => m_LastState;
+        public void Play(string stateName) { }
     }
 }
 
@@ -228,16 +167,9 @@ namespace UnityEngine.U2D
 {
     public sealed class SpriteAtlas : Object
     {
-        readonly Dictionary<string, Sprite> m_Sprites = new Dictionary<string, Sprite>();
-
         internal SpriteAtlas(string name) { this.name = name; }
 
-        // A blank sprite named after the request (the same one each time).
-        public Sprite GetSprite(string name)
-        {
-            if (name == null) return null;
-            if (!m_Sprites.TryGetValue(name, out Sprite s)) m_Sprites[name] = s = new Sprite(name);
-            return s;
-        }
+        // A blank sprite named after the request.
+        public Sprite GetSprite(string name) => new Sprite(name);
     }
 }

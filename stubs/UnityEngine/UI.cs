@@ -124,12 +124,6 @@ namespace UnityEngine.UI
 
         // Sprites here have no pixel size: nothing to do.
         public void SetNativeSize() { }
-
-        internal override void AfterCopy(Component original, Cloner cloner)
-        {
-            var src = (Image)original;
-            if (src.m_Material != null) m_Material = new Material(src.m_Material);
-        }
     }
 
     public class Text : Behaviour
