@@ -70,17 +70,12 @@ namespace UnityEngine
             return go;
         }
 
-        static void CopyTransform(Transform s, Transform d)
+        static void CopyTransform(RectTransform s, RectTransform d)
         {
             d.m_LocalPosition = s.m_LocalPosition;
             d.m_LocalRotation = s.m_LocalRotation;
             d.m_LocalScale = s.m_LocalScale;
-            if (s is RectTransform rs && d is RectTransform rd)
-            {
-                rd.m_SizeDelta = rs.m_SizeDelta;
-                rd.m_AnchorMin = rs.m_AnchorMin;
-                rd.m_AnchorMax = rs.m_AnchorMax;
-            }
+            d.m_SizeDelta = s.m_SizeDelta;
         }
 
         void CopyComponentState()

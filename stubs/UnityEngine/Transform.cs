@@ -18,33 +18,21 @@ namespace UnityEngine
 
         public Transform parent
         {
-            get => m_Parent;
-            set => SetParent(value, true);
+            set => SetParent(value);
         }
 
-        public void SetParent(Transform parent) => SetParent(parent, true);
-
-        internal void SetParent(Transform newParent, bool worldPositionStays)
+        // Keeps the world position, rotation and scale.
+        public void SetParent(Transform newParent)
         {
-            if (IsNull(newParent)) newParent = null;
             if (ReferenceEquals(newParent, m_Parent)) return;
-            for (Transform t = newParent; t != null; t = t.m_Parent)
-                if (ReferenceEquals(t, this))
-                {
-                    Debug.LogError("SetParent: '" + name + "' cannot be its own ancestor");
-                    return;
-                }
             Vector3 wp = position;
             Quaternion wr = rotation;
             Vector3 ws = lossyScale;
             SetParentRaw(newParent);
-            if (worldPositionStays)
-            {
-                rotation = wr;
-                position = wp;
-                m_LocalScale = newParent == null ? ws : Vector3.InverseScale(ws, newParent.lossyScale);
-            }
-            World.OnReparented(gameObject);
+            rotation = wr;
+            position = wp;
+            m_LocalScale = newParent == null ? ws : Vector3.InverseScale(ws, newParent.lossyScale);
+            World.OnActivated(gameObject);
         }
 
         // Structure only: no world-position keeping, no activation (used while building copies and prefabs).
@@ -140,10 +128,8 @@ namespace UnityEngine
                 Transform next = t.FindChild(part);
                 if (next == null)
                 {
-                    var go = new GameObject(part, t.gameObject.m_IsAsset);
-                    next = go.transform;
+                    next = new GameObject(part, t.gameObject.m_IsAsset).transform;
                     next.SetParentRaw(t);
-                    World.OnReparented(go);
                 }
                 t = next;
             }
@@ -165,19 +151,18 @@ namespace UnityEngine
         internal Transform FindChild(string childName)
         {
             foreach (Transform c in m_Children)
-                if (!c.m_Destroyed && c.gameObject.name == childName) return c;
+                if (c.gameObject.name == childName) return c;
             return null;
         }
 
         internal static string[] SplitPath(string path) =>
-            (path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
+            path.Split('/', StringSplitOptions.RemoveEmptyEntries);
     }
 
+    // Every object's transform (layout is not done: anchors are not kept).
     public sealed class RectTransform : Transform
     {
         internal Vector2 m_SizeDelta = new Vector2(100f, 100f);
-        internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 
         internal RectTransform() { }
 
@@ -190,21 +175,12 @@ namespace UnityEngine
 
         public Vector2 sizeDelta
         {
-            get => m_SizeDelta;
             set => m_SizeDelta = value;
         }
 
-        public Vector2 anchorMin
-        {
-            get => m_AnchorMin;
-            set => m_AnchorMin = value;
-        }
+        public Vector2 anchorMin { set { } }
 
-        public Vector2 anchorMax
-        {
-            get => m_AnchorMax;
-            set => m_AnchorMax = value;
-        }
+        public Vector2 anchorMax { set { } }
 
         public Rect rect => new Rect(-m_SizeDelta.x * 0.5f, -m_SizeDelta.y * 0.5f, m_SizeDelta.x, m_SizeDelta.y);
     }

@@ -55,8 +55,6 @@ namespace UnityEngine
             if (go.activeInHierarchy) AwakeTree(go.m_Transform);
         }
 
-        internal static void OnReparented(GameObject go) => OnActivated(go);
-
         static void AwakeTree(Transform t)
         {
             GameObject go = t.gameObject;
