@@ -9,32 +9,18 @@ namespace UnityEngine.Events
 
     // Persistent calls (what a prefab wires up; copied by Instantiate with their target remapped) run before
     // runtime listeners (AddListener; not copied). RemoveAllListeners removes the runtime ones only, as in Unity.
-    // Exceptions from listeners propagate to the caller of Invoke.
     public class UnityEvent
     {
         readonly List<UnityAction> m_Listeners = new List<UnityAction>();
         internal readonly List<(Object target, MethodInfo method)> m_Persistent = new List<(Object, MethodInfo)>();
 
-        public UnityEvent() { }
-
-        public void AddListener(UnityAction call)
-        {
-            if (call != null) m_Listeners.Add(call);
-        }
+        public void AddListener(UnityAction call) => m_Listeners.Add(call);
 
         public void RemoveAllListeners() => m_Listeners.Clear();
 
         public void Invoke()
         {
-            foreach ((Object target, MethodInfo method) in m_Persistent.ToArray())
-            {
-                if (Object.IsNull(target)) continue;
-                try { method.Invoke(target, null); }
-                catch (TargetInvocationException e) when (e.InnerException != null)
-                {
-                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                }
-            }
+            foreach ((Object target, MethodInfo method) in m_Persistent) method.Invoke(target, null);
             foreach (UnityAction call in m_Listeners.ToArray()) call();
         }
 
@@ -51,17 +37,13 @@ namespace UnityEngine.Events
                     return;
                 }
             }
-            throw new ArgumentException("No parameterless method '" + methodName + "' on " + target.GetType().FullName);
         }
 
         internal void CopyPersistentFrom(UnityEvent source, Cloner cloner)
         {
-            m_Persistent.Clear();
             foreach ((Object target, MethodInfo method) in source.m_Persistent)
                 m_Persistent.Add((cloner.Remap(target), method));
         }
-
-        internal int RuntimeListenerCount => m_Listeners.Count;
     }
 }
 
@@ -73,7 +55,6 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent
         {
-            public ButtonClickedEvent() { }
         }
 
         internal readonly ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
@@ -97,7 +78,6 @@ namespace UnityEngine.UI
     {
         internal Sprite m_Sprite;
         internal Color m_Color = Color.white;
-        internal float m_FillAmount = 1f;
         internal Material m_Material;
 
         public Sprite sprite
@@ -112,11 +92,7 @@ namespace UnityEngine.UI
             set => m_Color = value;
         }
 
-        public float fillAmount
-        {
-            get => m_FillAmount;
-            set => m_FillAmount = value < 0f ? 0f : (value > 1f ? 1f : value);
-        }
+        public float fillAmount { set { } }
 
         public Material material => m_Material ??= new Material("Default UI Material");
 
@@ -193,29 +169,20 @@ namespace UnityEngine.EventSystems
         {
             Vector2 pos = Input.s_MousePosition;
             if (Input.s_Down)
-            {
-                s_PressPosition = pos;
                 Deliver<IPointerDownHandler>(pos, (h, e) => h.OnPointerDown(e));
-            }
             else if (Input.s_Held && !Input.s_MousePosition.Equals(Input.s_PrevPosition))
                 Deliver<IDragHandler>(pos, (h, e) => h.OnDrag(e));
             if (Input.s_Up)
                 Deliver<IPointerUpHandler>(pos, (h, e) => h.OnPointerUp(e));
         }
 
-        static Vector2 s_PressPosition;
-
+        // The handlers are MonoBehaviours.
         static void Deliver<T>(Vector2 pos, Action<T, PointerEventData> call) where T : class
         {
-            EventSystem es = null;
-            foreach (Component c in World.Components)
-                if (c is EventSystem e && !e.m_Destroyed) { es = e; break; }
             foreach (Component c in World.Components.ToArray())
             {
-                if (!(c is T handler) || c.m_Destroyed) continue;
-                bool live = c is Behaviour b ? b.isActiveAndEnabled : c.m_GameObject.activeInHierarchy;
-                if (!live) continue;
-                var data = new PointerEventData(es) { position = pos, pressPosition = s_PressPosition };
+                if (!(c is T handler) || c.m_Destroyed || !((Behaviour)c).isActiveAndEnabled) continue;
+                var data = new PointerEventData(null) { position = pos };
                 try { call(handler, data); }
                 catch (Exception ex) { EngineLoop.LogException(ex); }
             }
@@ -224,12 +191,10 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData
     {
-        readonly EventSystem m_EventSystem;
-
-        public PointerEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public PointerEventData(EventSystem eventSystem) { }
 
         public Vector2 position { get; set; }
-        public Vector2 pressPosition { get; set; }
+        public Vector2 pressPosition { set { } }
     }
 
     public struct RaycastResult
