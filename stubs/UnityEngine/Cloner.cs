@@ -7,11 +7,11 @@ using System.Reflection;
 namespace UnityEngine
 {
     // Copies a GameObject with its children, tag, active flags and components.
-    // Engine components: all their instance fields (value types, strings; Object references remapped); fields
-    //   marked [NonSerialized] are runtime state and are not copied; other reference fields are left to AfterCopy.
-    // Project components: created with their constructor (which runs), then their PUBLIC instance fields are copied
-    //   when the type is serializable the Unity way (primitives, enums, strings, Unity structs, Object references,
-    //   arrays and List<T> of those). A reference to something inside the copied hierarchy points to the copy.
+    // Engine components: all their instance fields (value types, strings; Object references remapped); other
+    //   reference fields are left to AfterCopy.
+    // Project components: created with their constructor (which runs), then their PUBLIC instance fields of
+    //   primitive, enum, string and Object reference types are copied (the game's components have no other
+    //   serialized fields). A reference to something inside the copied hierarchy points to the copy.
     internal sealed class Cloner
     {
         readonly Dictionary<Object, Object> m_Map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
@@ -23,19 +23,17 @@ namespace UnityEngine
             return m_Map.TryGetValue(o, out Object c) ? c : o;
         }
 
-        internal static Object Instantiate(Object original, Transform parent, bool withParent)
+        // The game copies only GameObjects.
+        internal static Object Instantiate(Object original, Transform parent)
         {
-            if (Object.IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject src = original as GameObject ?? (original as Component)?.gameObject;
-            if (ReferenceEquals(src, null)) throw new ArgumentException("Instantiate: cannot copy a " + original.GetType().Name);
-
+            var src = (GameObject)original;
             var cloner = new Cloner();
             GameObject copy = cloner.CopyTree(src);
             copy.name = src.name + "(Clone)";
             cloner.CopyComponentState();
 
             Transform ct = copy.m_Transform, st = src.m_Transform;
-            if (withParent && !Object.IsNull(parent))
+            if (parent != null)
                 ct.SetParentRaw(parent);                 // keeps the original's local values under the new parent
             else if (st.m_Parent != null)
             {
@@ -43,7 +41,7 @@ namespace UnityEngine
                 ct.m_LocalRotation = st.rotation;
             }
             World.OnActivated(copy);                     // Awake for the copy's components if active in hierarchy
-            return cloner.Remap(original);
+            return copy;
         }
 
         GameObject CopyTree(GameObject src)
@@ -54,16 +52,15 @@ namespace UnityEngine
             m_Map[src] = go;
             m_Map[src.m_Transform] = go.m_Transform;
             CopyTransform(src.m_Transform, go.m_Transform);
-            foreach (Component c in src.m_Components.ToArray())
+            foreach (Component c in src.m_Components)
             {
-                if (c is Transform || c.m_Destroyed) continue;
+                if (c is Transform) continue;
                 Component nc = go.AddComponentInternal(c.GetType(), false);
                 m_Map[c] = nc;
                 m_Pairs.Add((c, nc));
             }
-            foreach (Transform child in src.m_Transform.m_Children.ToArray())
+            foreach (Transform child in src.m_Transform.m_Children)
             {
-                if (child.m_Destroyed) continue;
                 GameObject cc = CopyTree(child.gameObject);
                 cc.m_Transform.SetParentRaw(go.m_Transform);
             }
@@ -102,7 +99,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(AllDeclared))
                 {
-                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                    if (f.IsInitOnly) continue;
                     object v = f.GetValue(src);
                     if (f.FieldType.IsValueType || f.FieldType == typeof(string)) f.SetValue(dst, v);
                     else if (typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(dst, Remap((Object)v));
@@ -116,46 +113,14 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !IsSerializable(f.FieldType)) continue;
-                    f.SetValue(dst, CopyValue(f.GetValue(src)));
+                    if (f.IsInitOnly || !IsSerializable(f.FieldType)) continue;
+                    object v = f.GetValue(src);
+                    f.SetValue(dst, v is Object o ? Remap(o) : v);
                 }
             }
         }
 
-        static bool IsSerializable(Type t)
-        {
-            if (IsSerializableElement(t)) return true;
-            if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializableElement(t.GetElementType());
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-                return IsSerializableElement(t.GetGenericArguments()[0]);
-            return false;
-        }
-
-        static bool IsSerializableElement(Type t) =>
-            t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
-            || t == typeof(Vector2) || t == typeof(Vector3) || t == typeof(Vector4) || t == typeof(Quaternion)
-            || t == typeof(Color) || t == typeof(Color32) || t == typeof(Rect);
-
-        object CopyValue(object v)
-        {
-            switch (v)
-            {
-                case null: return null;
-                case Object o: return Remap(o);
-                case Array a:
-                {
-                    Array na = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
-                    for (int i = 0; i < a.Length; i++) na.SetValue(CopyValue(a.GetValue(i)), i);
-                    return na;
-                }
-                case IList list when v.GetType().IsGenericType:
-                {
-                    var nl = (IList)Activator.CreateInstance(v.GetType());
-                    foreach (object item in list) nl.Add(CopyValue(item));
-                    return nl;
-                }
-                default: return v;
-            }
-        }
+        static bool IsSerializable(Type t) =>
+            t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t);
     }
 }

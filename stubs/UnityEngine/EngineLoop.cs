@@ -47,7 +47,7 @@ namespace UnityEngine
             get
             {
                 foreach (GameObject go in World.Objects.ToArray())
-                    if (!go.m_Destroyed && go.m_Transform.m_Parent == null) yield return go;
+                    if (go.m_Transform.m_Parent == null) yield return go;
             }
         }
 
@@ -90,10 +90,10 @@ namespace UnityEngine
         {
             GameObject target = null;
             foreach (GameObject go in World.Objects)
-                if (!go.m_Destroyed && go.name == objectName && go.m_Transform.m_Parent == null) { target = go; break; }
+                if (go.name == objectName && go.m_Transform.m_Parent == null) { target = go; break; }
             if (target == null)
                 foreach (GameObject go in World.Objects)
-                    if (!go.m_Destroyed && go.name == objectName) { target = go; break; }
+                    if (go.name == objectName) { target = go; break; }
             if (target == null)
             {
                 Debug.LogError("SendMessage: object " + objectName + " not found!");
@@ -101,7 +101,7 @@ namespace UnityEngine
             }
             bool received = false;
             foreach (Component c in target.m_Components.ToArray())
-                if (c is MonoBehaviour mb && !mb.m_Destroyed && Messages.Send(mb, method, arg, typeof(string))) received = true;
+                if (c is MonoBehaviour mb && Messages.Send(mb, method, arg, typeof(string))) received = true;
             if (!received) Debug.LogError("SendMessage " + method + " has no receiver!");
         }
 
@@ -110,10 +110,10 @@ namespace UnityEngine
         public static void Quit()
         {
             foreach (MonoBehaviour mb in World.Behaviours.ToArray())
-                if (mb.m_AwakeCalled && !mb.m_Destroyed && mb.m_GameObject.activeInHierarchy)
+                if (mb.m_AwakeCalled && mb.m_GameObject.activeInHierarchy)
                     Messages.Send(mb, "OnApplicationPause", true, typeof(bool));
             foreach (MonoBehaviour mb in World.Behaviours.ToArray())
-                if (mb.m_AwakeCalled && !mb.m_Destroyed && mb.m_GameObject.activeInHierarchy)
+                if (mb.m_AwakeCalled && mb.m_GameObject.activeInHierarchy)
                     Messages.Send(mb, "OnApplicationQuit");
         }
 
@@ -123,13 +123,13 @@ namespace UnityEngine
             int frame = Time.frameCount;
             foreach (MonoBehaviour mb in behaviours)
             {
-                if (mb.m_Started || !mb.m_AwakeCalled || mb.m_Destroyed || mb.m_AddedFrame >= frame || !mb.isActiveAndEnabled) continue;
+                if (mb.m_Started || !mb.m_AwakeCalled || mb.m_AddedFrame >= frame || !mb.isActiveAndEnabled) continue;
                 mb.m_Started = true;
                 Messages.Send(mb, "Start");
             }
             foreach (MonoBehaviour mb in behaviours)
             {
-                if (!mb.m_Started || mb.m_Destroyed || !mb.isActiveAndEnabled) continue;
+                if (!mb.m_Started || !mb.isActiveAndEnabled) continue;
                 Messages.Send(mb, "Update");
             }
         }
@@ -140,7 +140,7 @@ namespace UnityEngine
             if (scene == null) return;
             SceneManager.s_PendingScene = null;
             foreach (GameObject go in World.Objects.ToArray())
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad) World.DestroyNow(go);
+                if (go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad) World.DestroyNow(go);
             World.ProcessPendingDestroys();
             Action<string> handler = SceneLoaded;
             if (handler == null) return;
@@ -157,7 +157,7 @@ namespace UnityEngine
         // An exception thrown out of a message, coroutine or callback: logged, and the loop goes on.
         internal static void LogException(Exception e)
         {
-            if (e is System.Reflection.TargetInvocationException tie && tie.InnerException != null) e = tie.InnerException;
+            if (e is System.Reflection.TargetInvocationException) e = e.InnerException;
             LogWriter.WriteLine("Exception: " + e.GetType().Name + ": " + e.Message);
             if (e.StackTrace == null) return;
             // the game's frames only: the reflection frames of the message dispatch are left out

@@ -11,12 +11,10 @@ namespace UnityEngine
         string m_Name = "";
         internal bool m_Destroyed;
 
-        public Object() { }
-
         public virtual string name
         {
             get => m_Name;
-            set => m_Name = value ?? "";
+            set => m_Name = value;
         }
 
         // A destroyed object compares equal to null, as in Unity.
@@ -41,21 +39,17 @@ namespace UnityEngine
 
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, true);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent);
 
         // Takes effect at the end of the frame (World.ProcessPendingDestroys, driven by the frame loop).
         public static void Destroy(Object obj) => World.Destroy(obj);
 
         public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (IsNull(go)) return;
-            go.transform.RootTransform.gameObject.m_DontDestroyOnLoad = true;
-        }
+        // The game passes root GameObjects.
+        public static void DontDestroyOnLoad(Object target) => ((GameObject)target).m_DontDestroyOnLoad = true;
 
         public static Object FindObjectOfType(Type type) => World.FindObjectOfType(type);
     }
@@ -68,20 +62,14 @@ namespace UnityEngine
         internal string m_Tag = "Untagged";
         internal bool m_IsAsset;              // part of a prefab/asset: not in the scene, no messages
         internal bool m_DontDestroyOnLoad;
-        internal bool m_PendingDestroy;
-
-        public GameObject() : this("New Game Object", false) { }
 
         public GameObject(string name) : this(name, false) { }
 
         internal GameObject(string name, bool asset)
         {
-            this.name = name ?? "";
+            this.name = name;
             m_IsAsset = asset;
-            GameObject prev = World.s_Constructing;
-            World.s_Constructing = this;
-            try { m_Transform = new RectTransform(); }
-            finally { World.s_Constructing = prev; }
+            m_Transform = new RectTransform();
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
             if (!asset)
@@ -122,8 +110,7 @@ namespace UnityEngine
 
         public string tag
         {
-            get => m_Tag;
-            set => m_Tag = value ?? "Untagged";
+            set => m_Tag = value;
         }
 
         public bool CompareTag(string tag) => m_Tag == tag;
@@ -140,7 +127,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>()
         {
             var list = new List<T>();
-            CollectInChildren(m_Transform, typeof(T), list, true);
+            CollectInChildren(m_Transform, typeof(T), list);
             return list.ToArray();
         }
 
@@ -183,29 +170,20 @@ namespace UnityEngine
             return null;
         }
 
-        static void CollectInChildren<T>(Transform t, Type type, List<T> list, bool self)
+        static void CollectInChildren<T>(Transform t, Type type, List<T> list)
         {
             foreach (Component c in t.gameObject.m_Components)
                 if (type.IsInstanceOfType(c)) list.Add((T)(object)c);
             foreach (Transform child in t.m_Children)
-                if (child.gameObject.m_ActiveSelf) CollectInChildren(child, type, list, false);
+                if (child.gameObject.m_ActiveSelf) CollectInChildren(child, type, list);
         }
 
         internal Component AddComponentInternal(Type type, bool awake)
         {
-            if (typeof(Transform).IsAssignableFrom(type)) return m_Transform;
-            if (type.IsAbstract) throw new ArgumentException("AddComponent: abstract type " + type.FullName);
             GameObject prev = World.s_Constructing;
             World.s_Constructing = this;
-            Component c;
-            try { c = (Component)Activator.CreateInstance(type, true); }
-            catch (TargetInvocationException e) when (e.InnerException != null)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                throw;
-            }
-            finally { World.s_Constructing = prev; }
-            c.m_GameObject = this;
+            var c = (Component)Activator.CreateInstance(type, true);
+            World.s_Constructing = prev;
             m_Components.Add(c);
             if (!m_IsAsset) World.RegisterComponent(c);
             if (awake && c is MonoBehaviour mb) World.AwakeIfActive(mb);
@@ -225,13 +203,13 @@ namespace UnityEngine
 
         public override string name
         {
-            get => ReferenceEquals(m_GameObject, null) ? base.name : m_GameObject.name;
-            set { if (ReferenceEquals(m_GameObject, null)) base.name = value; else m_GameObject.name = value; }
+            get => m_GameObject.name;
+            set => m_GameObject.name = value;
         }
 
         public GameObject gameObject => m_GameObject;
 
-        public Transform transform => ReferenceEquals(m_GameObject, null) ? null : m_GameObject.m_Transform;
+        public Transform transform => m_GameObject.m_Transform;
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 
@@ -255,7 +233,7 @@ namespace UnityEngine
             set => m_Enabled = value;
         }
 
-        internal bool isActiveAndEnabled => m_Enabled && !ReferenceEquals(m_GameObject, null) && m_GameObject.activeInHierarchy;
+        internal bool isActiveAndEnabled => m_Enabled && m_GameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -270,40 +248,27 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName)
         {
             MethodInfo m = Messages.FindCoroutineMethod(GetType(), methodName);
-            if (m == null)
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started: no such method on " + GetType().Name);
-                return null;
-            }
-            IEnumerator routine;
-            try { routine = (IEnumerator)m.Invoke(this, null); }
-            catch (TargetInvocationException e) { EngineLoop.LogException(e); return null; }
-            return World.StartCoroutine(this, routine, methodName);
+            return World.StartCoroutine(this, (IEnumerator)m.Invoke(this, null), methodName);
         }
 
         public void StopCoroutine(string methodName) => World.StopCoroutines(this, methodName);
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float m_Seconds;
 
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    // Yields are WaitForSeconds (the game's only one) or anything else for the next frame.
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour m_Owner;
         internal readonly IEnumerator m_Routine;
         internal readonly string m_MethodName;
         internal bool m_Done;
         internal float m_WakeTime;           // WaitForSeconds: resume when Time.s_Time >= this
-        internal Coroutine m_WaitFor;        // yield return another coroutine
-        internal AsyncOperation m_WaitOp;    // yield return an AsyncOperation
         internal int m_LastStepFrame;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
@@ -314,11 +279,9 @@ namespace UnityEngine
         }
     }
 
-    public class AsyncOperation : YieldInstruction
+    // Only declared by the game (no async loading here): never made.
+    public class AsyncOperation
     {
-        internal float m_Progress;
-        internal bool m_IsDone;
-
-        public float progress => m_Progress;
+        public float progress => 0f;
     }
 }

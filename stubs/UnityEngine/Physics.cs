@@ -137,7 +137,7 @@ namespace UnityEngine
             Vector3 o = ray.m_Origin;
             foreach (Component comp in World.Components)
             {
-                if (!(comp is BoxCollider col) || col.m_Destroyed || !col.m_GameObject.activeInHierarchy) continue;
+                if (!(comp is BoxCollider col) || !col.m_GameObject.activeInHierarchy) continue;
                 col.GetWorldBox(out Vector3 min, out Vector3 max);
                 if (o.x >= min.x && o.x <= max.x && o.y >= min.y && o.y <= max.y) hits.Add((min.z, col));
             }
@@ -158,7 +158,7 @@ namespace UnityEngine
     //    no trigger and the boxes overlap or touch (within 0.01) -> OnCollisionEnter2D once when the contact starts.
     //    Sent to every MonoBehaviour on both objects (disabled ones too, as in Unity), each getting the other's
     //    collider (Collision2D: the other object). A pair is skipped if one of its colliders was
-    //    disabled, deactivated or destroyed by an earlier message of the same step.
+    //    disabled or deactivated by an earlier message of the same step.
     internal static class Physics2DWorld
     {
         const float Gravity = 9.81f;
@@ -175,7 +175,7 @@ namespace UnityEngine
             public float CenterY => (Min.y + Max.y) * 0.5f;
         }
 
-        static bool Live(Collider2D c) => !c.m_Destroyed && c.m_Enabled && c.m_GameObject.activeInHierarchy;
+        static bool Live(Collider2D c) => c.m_Enabled && c.m_GameObject.activeInHierarchy;
 
         static bool Overlap(Box a, Box b, float margin) =>
             a.Min.x < b.Max.x + margin && b.Min.x < a.Max.x + margin &&
@@ -192,7 +192,7 @@ namespace UnityEngine
         {
             var bodies = new List<Rigidbody2D>();
             foreach (Component c in World.Components)
-                if (c is Rigidbody2D rb && !rb.m_Destroyed && rb.m_BodyType == RigidbodyType2D.Dynamic && rb.m_GameObject.activeInHierarchy)
+                if (c is Rigidbody2D rb && rb.m_BodyType == RigidbodyType2D.Dynamic && rb.m_GameObject.activeInHierarchy)
                     bodies.Add(rb);
             if (bodies.Count == 0) return;
 
@@ -317,9 +317,8 @@ namespace UnityEngine
 
         static void SendAll(GameObject go, string message, object arg, System.Type argType)
         {
-            if (go.m_Destroyed) return;
             foreach (Component c in go.m_Components.ToArray())
-                if (c is MonoBehaviour mb && mb.m_AwakeCalled && !mb.m_Destroyed)
+                if (c is MonoBehaviour mb && mb.m_AwakeCalled)
                     Messages.Send(mb, message, arg, argType);
         }
     }

@@ -15,7 +15,7 @@ namespace UnityEngine
             get
             {
                 foreach (Component c in World.Components)
-                    if (c is Camera cam && !cam.m_Destroyed && cam.m_GameObject.m_Tag == "MainCamera") return cam;
+                    if (c is Camera cam && cam.m_GameObject.m_Tag == "MainCamera") return cam;
                 var go = new GameObject("Main Camera");
                 go.tag = "MainCamera";
                 return go.AddComponent<Camera>();

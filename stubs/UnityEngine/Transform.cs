@@ -43,16 +43,6 @@ namespace UnityEngine
             if (newParent != null) newParent.m_Children.Add(this);
         }
 
-        internal Transform RootTransform
-        {
-            get
-            {
-                Transform t = this;
-                while (t.m_Parent != null) t = t.m_Parent;
-                return t;
-            }
-        }
-
         public Vector3 localPosition
         {
             get => m_LocalPosition;

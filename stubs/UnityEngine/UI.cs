@@ -152,7 +152,7 @@ namespace UnityEngine.EventSystems
             get
             {
                 foreach (Component c in World.Components)
-                    if (c is EventSystem es && !es.m_Destroyed) return es;
+                    if (c is EventSystem es) return es;
                 return new GameObject("EventSystem").AddComponent<EventSystem>();
             }
         }
@@ -181,7 +181,7 @@ namespace UnityEngine.EventSystems
         {
             foreach (Component c in World.Components.ToArray())
             {
-                if (!(c is T handler) || c.m_Destroyed || !((Behaviour)c).isActiveAndEnabled) continue;
+                if (!(c is T handler) || !((Behaviour)c).isActiveAndEnabled) continue;
                 var data = new PointerEventData(null) { position = pos };
                 try { call(handler, data); }
                 catch (Exception ex) { EngineLoop.LogException(ex); }
