@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (not available here): the prefab list (<ResourcesRoot>/prefabs.json).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
@@ -16,7 +15,7 @@ namespace UnityEngine
     // - "tag": the root's tag;
     // - "components": each { "type", "at", "props", "fields" }: "type" an engine class name (BoxCollider2D...) or a
     //   project class full name; "at" the child path it goes on (default the root); "props" engine component
-    //   properties or fields by name ([x,y(,z)] for vectors, a Resources path for an asset); "fields" a project
+    //   properties by name (true/false, [x,y] or [x,y,z] for vectors, a Resources path for an asset); "fields" a project
     //   component's public field -> child path, given the component of the field's type there (an engine one is
     //   added if missing), as the Unity inspector would set it;
     // - "clicks": child path -> "Type.Method": a persistent call in that child's Button.onClick to a parameterless
@@ -24,22 +23,18 @@ namespace UnityEngine
     // - "children": child path -> { "active": false }: children that start hidden.
     internal static class Prefabs
     {
-        static string s_Root;
         static Dictionary<string, JsonElement> s_Entries;
 
-        internal static bool Has(string path) => path != null && Entries.ContainsKey(path);
-
+        // null when the list lacks the path.
         internal static GameObject Build(string path) => Entries.TryGetValue(path, out JsonElement entry) ? BuildEntry(path, entry) : null;
 
         static Dictionary<string, JsonElement> Entries
         {
             get
             {
-                if (s_Entries != null && s_Root == EngineLoop.ResourcesRoot) return s_Entries;
-                s_Root = EngineLoop.ResourcesRoot;
+                if (s_Entries != null) return s_Entries;
                 s_Entries = new Dictionary<string, JsonElement>();
-                string file = Path.Combine(s_Root ?? "", "prefabs.json");
-                if (!File.Exists(file)) return s_Entries;
+                string file = Path.Combine(EngineLoop.ResourcesRoot, "prefabs.json");
                 foreach (JsonElement entry in JsonDocument.Parse(File.ReadAllText(file)).RootElement.EnumerateArray())
                 {
                     if (entry.TryGetProperty("path", out JsonElement p)) s_Entries[p.GetString()] = entry;
@@ -60,7 +55,7 @@ namespace UnityEngine
                 foreach (JsonElement spec in comps.EnumerateArray())
                 {
                     string at = spec.TryGetProperty("at", out JsonElement atE) ? atE.GetString() : "";
-                    Component c = AddComponent(root.m_Transform.Find(at).gameObject, ResolveType(spec.GetProperty("type").GetString()));
+                    Component c = root.m_Transform.Find(at).gameObject.AddComponentInternal(ResolveType(spec.GetProperty("type").GetString()), false);
                     if (spec.TryGetProperty("props", out JsonElement props))
                         foreach (JsonProperty prop in props.EnumerateObject()) SetMember(c, prop.Name, prop.Value);
                     added.Add((c, spec));
@@ -96,50 +91,29 @@ namespace UnityEngine
         {
             Assembly engine = typeof(World).Assembly;
             foreach (Type t in engine.GetTypes())
-                if (t.IsPublic && t.Name == name) return t;
+                if (t.Name == name) return t;
             foreach (Assembly asm in AssemblyLoadContext.GetLoadContext(engine).Assemblies)
             {
                 Type type = asm.GetType(name, false);
                 if (type != null) return type;
             }
-            throw new InvalidDataException("prefabs.json: unknown component type " + name);
-        }
-
-        static Component AddComponent(GameObject go, Type type)
-        {
-            if (World.IsEngineType(type))
-            {
-                Component existing = go.FindComponent(type);
-                if (!ReferenceEquals(existing, null)) return existing;
-                type = World.PlaceholderType(type);
-            }
-            return go.AddComponentInternal(type, false);
+            return null;
         }
 
         static void SetMember(Component c, string name, JsonElement value)
         {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            PropertyInfo p = c.GetType().GetProperty(name, flags);
-            if (p != null && p.CanWrite)
-            {
-                p.SetValue(c, Convert(value, p.PropertyType));
-                return;
-            }
-            FieldInfo f = c.GetType().GetField(name, flags);
-            f.SetValue(c, Convert(value, f.FieldType));
+            PropertyInfo p = c.GetType().GetProperty(name);
+            p.SetValue(c, Convert(value, p.PropertyType));
         }
 
         static object Convert(JsonElement v, Type t)
         {
             if (t == typeof(bool)) return v.GetBoolean();
-            if (t.IsEnum) return Enum.Parse(t, v.GetString());
-            if (t.IsPrimitive) return System.Convert.ChangeType(v.GetDouble(), t, CultureInfo.InvariantCulture);
-            if (t == typeof(string)) return v.GetString();
             if (typeof(Object).IsAssignableFrom(t)) return Resources.Load(v.GetString(), t);
             var n = new List<float>();
             foreach (JsonElement e in v.EnumerateArray()) n.Add(e.GetSingle());
             if (t == typeof(Vector2)) return new Vector2(n[0], n[1]);
-            return new Vector3(n[0], n[1], n.Count > 2 ? n[2] : 0f);
+            return new Vector3(n[0], n[1], n[2]);
         }
     }
 }
