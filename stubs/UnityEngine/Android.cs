@@ -21,8 +21,7 @@ namespace UnityEngine
         static void LogCall(string methodName, object[] args)
         {
             var parts = new List<string>();
-            if (args != null)
-                foreach (object a in args) parts.Add(a == null ? "null" : a.ToString());
+            foreach (object a in args) parts.Add(a == null ? "null" : a.ToString());
             EngineLoop.LogWriter.WriteLine("[Android] " + methodName + "(" + string.Join(", ", parts) + ")");
         }
     }
@@ -31,11 +30,7 @@ namespace UnityEngine
     {
         public AndroidJavaClass(string className) : base(className) { }
 
-        // An object standing for the static field (e.g. "currentActivity").
-        public T GetStatic<T>(string fieldName)
-        {
-            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(m_Name + "." + fieldName);
-            return default;
-        }
+        // An object standing for the static field (e.g. "currentActivity"; the game asks only for objects).
+        public T GetStatic<T>(string fieldName) => (T)(object)new AndroidJavaObject(m_Name + "." + fieldName);
     }
 }

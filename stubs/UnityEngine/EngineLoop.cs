@@ -12,7 +12,7 @@ namespace UnityEngine
     // Step() runs one frame, in this order:
     //   1. time: Time.frameCount++, realtimeSinceStartup += DeltaTime, deltaTime = DeltaTime * Time.timeScale,
     //      time += deltaTime
-    //   2. input edges: at most one queued mouse event takes effect (mousePosition, GetMouseButton/Down/Up)
+    //   2. input edges: the mouse event posted since the last frame takes effect (mousePosition, GetMouseButton*)
     //   3. EventSystem pointer dispatch: OnPointerDown / OnDrag / OnPointerUp to every active, enabled handler
     //   4. Start for behaviours not started yet (Awake done, active and enabled, added before this frame), then
     //      Update for every started, active, enabled MonoBehaviour, in creation order; behaviours added during the
@@ -78,10 +78,10 @@ namespace UnityEngine
             for (int i = 0; i < frames && !QuitRequested; i++) Step();
         }
 
-        // Mouse (button 0) in screen pixels, (0,0) bottom-left. Queued; each frame takes at most one event.
-        public static void MouseDown(float x, float y) => Input.Enqueue(Input.MouseEvent.Down, x, y);
-        public static void MouseMove(float x, float y) => Input.Enqueue(Input.MouseEvent.Move, x, y);
-        public static void MouseUp(float x, float y) => Input.Enqueue(Input.MouseEvent.Up, x, y);
+        // Mouse (button 0) in screen pixels, (0,0) bottom-left; takes effect in the next frame.
+        public static void MouseDown(float x, float y) => Input.Post(Input.MouseEvent.Down, x, y);
+        public static void MouseMove(float x, float y) => Input.Post(Input.MouseEvent.Move, x, y);
+        public static void MouseUp(float x, float y) => Input.Post(Input.MouseEvent.Up, x, y);
 
         // What UnitySendMessage does, at once: the first root object with that name (else any object with that name)
         // gets the call on each of its MonoBehaviours that has an instance method of that name (public or not, base
@@ -142,10 +142,7 @@ namespace UnityEngine
             foreach (GameObject go in World.Objects.ToArray())
                 if (go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad) World.DestroyNow(go);
             World.ProcessPendingDestroys();
-            Action<string> handler = SceneLoaded;
-            if (handler == null) return;
-            foreach (Delegate d in handler.GetInvocationList())
-                Guard(() => ((Action<string>)d)(scene));
+            SceneLoaded?.Invoke(scene);
         }
 
         static void Guard(Action action)
