@@ -15,9 +15,9 @@ namespace UnityEngine
     // - "tag": the root's tag;
     // - "components": each { "type", "at", "props", "fields" }: "type" an engine class name (BoxCollider2D...) or a
     //   project class full name; "at" the child path it goes on (default the root); "props" engine component
-    //   properties by name (true/false, [x,y] or [x,y,z] for vectors, a Resources path for an asset); "fields" a project
-    //   component's public field -> child path, given the component of the field's type there (an engine one is
-    //   added if missing), as the Unity inspector would set it;
+    //   properties by name (true/false, [x,y] or [x,y,z] for vectors, a Resources path for an asset); "fields" a
+    //   project component's public field -> child path, given the component of the field's type there (an engine
+    //   one is added if missing), as the Unity inspector would set it;
     // - "clicks": child path -> "Type.Method": a persistent call in that child's Button.onClick to a parameterless
     //   method of the root's component of that type (or a subclass), as a prefab wires it;
     // - "children": child path -> { "active": false }: children that start hidden.
