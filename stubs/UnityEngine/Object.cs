@@ -180,10 +180,8 @@ namespace UnityEngine
 
         internal Component AddComponentInternal(Type type, bool awake)
         {
-            GameObject prev = World.s_Constructing;
-            World.s_Constructing = this;
             var c = (Component)Activator.CreateInstance(type, true);
-            World.s_Constructing = prev;
+            c.m_GameObject = this;
             m_Components.Add(c);
             if (!m_IsAsset) World.RegisterComponent(c);
             if (awake && c is MonoBehaviour mb) World.AwakeIfActive(mb);
@@ -194,12 +192,6 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject m_GameObject;
-
-        public Component()
-        {
-            // Attached before the subclass constructor body runs, so constructors may use gameObject/transform.
-            m_GameObject = World.s_Constructing;
-        }
 
         public override string name
         {

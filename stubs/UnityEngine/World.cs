@@ -11,8 +11,6 @@ namespace UnityEngine
     // for the editor), and leave these lists then: what they hold, and copies taken during a frame, is live.
     internal static class World
     {
-        internal static GameObject s_Constructing;
-
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         internal static readonly List<Component> Components = new List<Component>();
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
