@@ -6,45 +6,6 @@ using System.Reflection;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-
-    // Persistent calls (what a prefab wires up; copied by Instantiate with their target remapped) run before
-    // runtime listeners (AddListener; not copied). RemoveAllListeners removes the runtime ones only, as in Unity.
-    public class UnityEvent
-    {
-        readonly List<UnityAction> m_Listeners = new List<UnityAction>();
-        internal readonly List<(Object target, MethodInfo method)> m_Persistent = new List<(Object, MethodInfo)>();
-
-        public void AddListener(UnityAction call) => m_Listeners.Add(call);
-
-        public void RemoveAllListeners() => m_Listeners.Clear();
-
-        public void Invoke()
-        {
-            foreach ((Object target, MethodInfo method) in m_Persistent) method.Invoke(target, null);
-            foreach (UnityAction call in m_Listeners.ToArray()) call();
-        }
-
-        // A persistent call to a parameterless instance method (public or not, base classes included) of target.
-        internal void AddPersistentListener(Object target, string methodName)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
-                                           null, Type.EmptyTypes, null);
-                if (m != null)
-                {
-                    m_Persistent.Add((target, m));
-                    return;
-                }
-            }
-        }
-
-        internal void CopyPersistentFrom(UnityEvent source, Cloner cloner)
-        {
-            foreach ((Object target, MethodInfo method) in source.m_Persistent)
-                m_Persistent.Add((cloner.Remap(target), method));
-        }
-    }
 }
 
 namespace UnityEngine.UI
@@ -53,8 +14,43 @@ namespace UnityEngine.UI
 
     public class Button : Behaviour
     {
-        public class ButtonClickedEvent : UnityEvent
+        // Persistent calls (what a prefab wires up; copied by Instantiate with their target remapped) run before
+        // runtime listeners (AddListener; not copied). RemoveAllListeners removes the runtime ones only, as in Unity.
+        public class ButtonClickedEvent
         {
+            readonly List<UnityAction> m_Listeners = new List<UnityAction>();
+            internal readonly List<(Object target, MethodInfo method)> m_Persistent = new List<(Object, MethodInfo)>();
+
+            public void AddListener(UnityAction call) => m_Listeners.Add(call);
+
+            public void RemoveAllListeners() => m_Listeners.Clear();
+
+            public void Invoke()
+            {
+                foreach ((Object target, MethodInfo method) in m_Persistent) method.Invoke(target, null);
+                foreach (UnityAction call in m_Listeners.ToArray()) call();
+            }
+
+            // A persistent call to a parameterless instance method (public or not, base classes included) of target.
+            internal void AddPersistentListener(Object target, string methodName)
+            {
+                for (Type t = target.GetType(); t != null; t = t.BaseType)
+                {
+                    MethodInfo m = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
+                                               null, Type.EmptyTypes, null);
+                    if (m != null)
+                    {
+                        m_Persistent.Add((target, m));
+                        return;
+                    }
+                }
+            }
+
+            internal void CopyPersistentFrom(ButtonClickedEvent source, Cloner cloner)
+            {
+                foreach ((Object target, MethodInfo method) in source.m_Persistent)
+                    m_Persistent.Add((cloner.Remap(target), method));
+            }
         }
 
         internal readonly ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
