@@ -172,6 +172,6 @@ namespace UnityEngine
 
         public Vector2 anchorMax { set { } }
 
-        public Rect rect => new Rect(-m_SizeDelta.x * 0.5f, -m_SizeDelta.y * 0.5f, m_SizeDelta.x, m_SizeDelta.y);
+        public Rect rect => new Rect(m_SizeDelta.x, m_SizeDelta.y);
     }
 }
