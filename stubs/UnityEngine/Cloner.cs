@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (not available here): Instantiate, copying objects the way Unity serializes them.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -94,8 +93,7 @@ namespace UnityEngine
 
         void CopyEngineFields(Component src, Component dst)
         {
-            for (Type t = src.GetType(); t != null && t != typeof(Behaviour) && t != typeof(MonoBehaviour)
-                 && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
+            for (Type t = src.GetType(); t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(AllDeclared))
                 {
@@ -109,7 +107,7 @@ namespace UnityEngine
 
         void CopyProjectFields(Component src, Component dst)
         {
-            for (Type t = src.GetType(); t != null && !World.IsEngineType(t); t = t.BaseType)
+            for (Type t = src.GetType(); !World.IsEngineType(t); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {

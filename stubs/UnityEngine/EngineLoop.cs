@@ -22,7 +22,7 @@ namespace UnityEngine
     //   7. deferred Destroy (OnDestroy, removal)
     //   8. pending SceneManager.LoadScene: the previous scene's objects except DontDestroyOnLoad ones are destroyed,
     //      then SceneLoaded(name) is raised
-    // An exception out of any message, coroutine or callback is logged and the frame goes on.
+    // An exception out of a message, coroutine or pointer handler is logged and the frame goes on.
     public static class EngineLoop
     {
         // Folder that Resources.Load reads.
@@ -61,13 +61,13 @@ namespace UnityEngine
         public static void Step()
         {
             Time.Advance(DeltaTime);
-            Guard(Input.NextFrame);
-            Guard(EventSystem.DispatchPointer);
-            Guard(StartAndUpdate);
-            Guard(World.TickCoroutines);
-            Guard(() => Physics2DWorld.Step(Time.deltaTime));
-            Guard(World.ProcessPendingDestroys);
-            Guard(LoadPendingScene);
+            Input.NextFrame();
+            EventSystem.DispatchPointer();
+            StartAndUpdate();
+            World.TickCoroutines();
+            Physics2DWorld.Step(Time.deltaTime);
+            World.ProcessPendingDestroys();
+            LoadPendingScene();
         }
 
         // Runs frames for that many seconds of unscaled time (seconds / DeltaTime frames, rounded up), so a wait
@@ -83,17 +83,14 @@ namespace UnityEngine
         public static void MouseMove(float x, float y) => Input.Post(Input.MouseEvent.Move, x, y);
         public static void MouseUp(float x, float y) => Input.Post(Input.MouseEvent.Up, x, y);
 
-        // What UnitySendMessage does, at once: the first root object with that name (else any object with that name)
-        // gets the call on each of its MonoBehaviours that has an instance method of that name (public or not, base
-        // classes included) taking one string (or none).
+        // What UnitySendMessage does, at once: the first root object with that name (the SDK's receiver is one) gets
+        // the call on each of its MonoBehaviours that has an instance method of that name (public or not, base classes
+        // included) taking one string. A name that finds nothing is reported, as in Unity (it is the player's input).
         public static void SendMessage(string objectName, string method, string arg)
         {
             GameObject target = null;
             foreach (GameObject go in World.Objects)
                 if (go.name == objectName && go.m_Transform.m_Parent == null) { target = go; break; }
-            if (target == null)
-                foreach (GameObject go in World.Objects)
-                    if (go.name == objectName) { target = go; break; }
             if (target == null)
             {
                 Debug.LogError("SendMessage: object " + objectName + " not found!");
@@ -145,18 +142,11 @@ namespace UnityEngine
             SceneLoaded?.Invoke(scene);
         }
 
-        static void Guard(Action action)
-        {
-            try { action(); }
-            catch (Exception e) { LogException(e); }
-        }
-
-        // An exception thrown out of a message, coroutine or callback: logged, and the loop goes on.
+        // An exception thrown out of a message, coroutine or pointer handler: logged, and the loop goes on.
         internal static void LogException(Exception e)
         {
             if (e is System.Reflection.TargetInvocationException) e = e.InnerException;
             LogWriter.WriteLine("Exception: " + e.GetType().Name + ": " + e.Message);
-            if (e.StackTrace == null) return;
             // the game's frames only: the reflection frames of the message dispatch are left out
             foreach (string line in e.StackTrace.Split('\n'))
             {

@@ -239,7 +239,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName)
         {
-            MethodInfo m = Messages.FindCoroutineMethod(GetType(), methodName);
+            MethodInfo m = Messages.Find(GetType(), methodName, null);
             return World.StartCoroutine(this, (IEnumerator)m.Invoke(this, null), methodName);
         }
 

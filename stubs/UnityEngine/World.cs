@@ -222,8 +222,8 @@ namespace UnityEngine
         }
     }
 
-    // Messages (Awake, Update, OnTriggerEnter2D...) found by name on the class and its base classes,
-    // private ones included; cached per type.
+    // Messages (Awake, Update, OnTriggerEnter2D...) and coroutine methods started by name, found by name on the
+    // class and its base classes, private ones included; cached per type.
     internal static class Messages
     {
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -239,7 +239,7 @@ namespace UnityEngine
 
         static MethodInfo Search(Type type, string name, Type argType)
         {
-            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 foreach (MethodInfo mi in t.GetMethods(Declared))
                 {
@@ -260,15 +260,6 @@ namespace UnityEngine
             try { m.Invoke(target, argType == null ? null : new[] { arg }); }
             catch (TargetInvocationException e) { EngineLoop.LogException(e); }
             return true;
-        }
-
-        internal static MethodInfo FindCoroutineMethod(Type type, string name)
-        {
-            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
-                foreach (MethodInfo mi in t.GetMethods(Declared))
-                    if (mi.Name == name && mi.GetParameters().Length == 0 && typeof(IEnumerator).IsAssignableFrom(mi.ReturnType))
-                        return mi;
-            return null;
         }
     }
 }
