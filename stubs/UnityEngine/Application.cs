@@ -93,7 +93,7 @@ namespace UnityEngine
                     foreach (string line in File.ReadAllLines(FilePath))
                     {
                         int eq = line.IndexOf('=');
-                        if (eq > 0) s_Values[line.Substring(0, eq)] = line.Substring(eq + 1);
+                        s_Values[line.Substring(0, eq)] = line.Substring(eq + 1);
                     }
                 return s_Values;
             }
@@ -108,8 +108,7 @@ namespace UnityEngine
 
         public static int GetInt(string key)
         {
-            if (Values.TryGetValue("int:" + key, out string s) && int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v)) return v;
-            return 0;
+            return Values.TryGetValue("int:" + key, out string s) ? int.Parse(s, CultureInfo.InvariantCulture) : 0;
         }
 
         public static void SetInt(string key, int value)
