@@ -14,9 +14,8 @@ namespace Tests
 
         public static void SaveSession(string data)
         {
-            Play.Start(data);
+            Play.PastTutorial(data);
             DataManager dm = Singleton<DataManager>.Instance;
-            Singleton<PlayerGuide>.Instance.FinishGuide(GuideType.BasicGuide);
             dm.SetValue(ValueType.Diamond, 42);
             dm.SetBigValue(BigValueType.Money, new BigValue(1.5e9));
             dm.Set<int>(ValueType.ChipState, 3, (int)ChipState.Unlock);

@@ -37,11 +37,6 @@ namespace Tests
             return host.Execute("show " + path);
         }
 
-        static bool Visible(GameHost host, string path)
-        {
-            return !host.Execute("show " + path).StartsWith("show: no active object");
-        }
-
         static void Drag(GameHost host, float x0, float y0, float x1, float y1)
         {
             host.Execute($"mouse down {x0} {y0}");
@@ -70,8 +65,7 @@ namespace Tests
         // A new player past the basic guide whose mission of the day is one spin of the lottery.
         static GameHost NewPlayer()
         {
-            GameHost host = Play.Start();
-            Singleton<PlayerGuide>.Instance.FinishGuide(GuideType.BasicGuide);
+            GameHost host = Play.PastTutorial();
             Singleton<UIControlManager>.Instance.RollBack(PanelType.GlobalGuide);
             Singleton<MissionManager>.Instance.m_allMissions.Clear();
             Singleton<MissionManager>.Instance.GetAllMission("Lottery|0_0_1_Diamond_1_2");
@@ -98,17 +92,17 @@ namespace Tests
             if (Sandbox.Enter(this)) return;
             string data = Play.NewDataFolder();
             GameHost host = Play.Start(data);
-            Assert.True(Visible(host, "GlobalGuide/Halo"));
-            Assert.False(Visible(host, "GlobalGuide/TextMask"));
+            Assert.True(host.Shown("GlobalGuide/Halo"));
+            Assert.False(host.Shown("GlobalGuide/TextMask"));
 
             host.Execute("click StartBtn");
             host.Execute("wait 3");
             Assert.Equal("按住屏幕，勾爪会聚集到手指所在位置", host.Text(Guide));
-            Assert.True(Visible(host, "GlobalGuide/HorizontalSlide"));
+            Assert.True(host.Shown("GlobalGuide/HorizontalSlide"));
             Drag(host, 360, 900, 420, 900);
             host.Execute("wait 0.5");
             Assert.Equal("点击按钮，消耗金币，抽取对应等级的勾爪", host.Text(Guide));
-            Assert.True(Visible(host, "GlobalGuide/Click"));
+            Assert.True(host.Shown("GlobalGuide/Click"));
             host.Execute("click BuyBtn");
             Assert.Equal("当前娃娃机只能出战5个勾爪，可以通过合成提升勾爪的威力", host.Text(Guide));
             // the highlight is on the new claw, tray slot 5 at screen (187, 207)
@@ -116,7 +110,7 @@ namespace Tests
             Assert.InRange(207f / 1280, Mask("_MinY"), Mask("_MaxY"));
             Drag(host, 187, 207, 194, 276);
             host.Execute("wait 0.5");
-            Assert.False(Visible(host, "GlobalGuide"));
+            Assert.False(host.Shown("GlobalGuide"));
             Assert.Equal(1, (int)Singleton<DataManager>.Instance.Get(ValueType.GuideFlag));
             host.Execute("quit");
 
@@ -128,14 +122,14 @@ namespace Tests
         {
             if (Sandbox.Enter(this)) return;
             GameHost host = Play.Start(Saved(2, GuideType.BasicGuide));
-            Assert.False(Visible(host, "GlobalGuide"));
+            Assert.False(host.Shown("GlobalGuide"));
 
             host.Execute("click StartBtn");
             host.Execute("wait 1.5");
             Assert.Equal("稀有娃娃出现后在数秒会退化为普通娃娃，需要在此前尽快抓到", host.Text(Guide));
             Until(host, () => Finished(GuideType.RareDollGuide), 10);
             Assert.True(Finished(GuideType.RareDollGuide));
-            Assert.False(Visible(host, "GlobalGuide"));
+            Assert.False(host.Shown("GlobalGuide"));
         }
 
         [Fact]
@@ -147,20 +141,20 @@ namespace Tests
             host.Execute("wait 1.5");
             Assert.Equal("单局内有概率获得勾爪拼图，用于强化勾爪", host.Text(Guide));
 
-            Until(host, () => Visible(host, "GlobalGuide/Click"), 30);
-            Assert.True(Visible(host, "TipsList/GetClawChip"));
+            Until(host, () => host.Shown("GlobalGuide/Click"), 30);
+            Assert.True(host.Shown("TipsList/GetClawChip"));
             host.Execute("click MainBtn1/EnhanceBtn");
-            Assert.True(Visible(host, "EnhanceSelect"));
-            Assert.True(Visible(host, "GlobalGuide/Click"));
+            Assert.True(host.Shown("EnhanceSelect"));
+            Assert.True(host.Shown("GlobalGuide/Click"));
             host.Execute("click Claw/Claw1");
             Assert.Equal("解锁拼图可以强化勾爪的各项速度\\n", host.Text("GlobalGuide/GuideTxtLarge/MsgMask/Text"));
             Assert.Equal("click: GlobalGuide/TextMask is not interactable\n", host.Execute("click GlobalGuide/TextMask"));
             host.Execute("wait 2.5");
             host.Execute("click GlobalGuide/TextMask");
-            Assert.True(Visible(host, "GlobalGuide/Click"));
+            Assert.True(host.Shown("GlobalGuide/Click"));
             host.Execute("click ClawPrefab1/Chip/Image0/Button");
             Assert.True(Finished(GuideType.UpgradeClawGuide));
-            Assert.False(Visible(host, "GlobalGuide"));
+            Assert.False(host.Shown("GlobalGuide"));
         }
 
         [Fact]
@@ -181,14 +175,14 @@ namespace Tests
                 return Singleton<DataManager>.Instance.Get(ValueType.HasEgg) == 1;
             }, 20);
             host.Execute("mouse up 360 900");
-            Assert.True(Visible(host, "GlobalGuide/Click"));
-            Assert.True(Visible(host, "TipsList/EggBtn"));
+            Assert.True(host.Shown("GlobalGuide/Click"));
+            Assert.True(host.Shown("TipsList/EggBtn"));
 
             host.Execute("click EggBtn/Button");
             Assert.Equal("彩蛋内有很多宝藏，但需要一定时间去孵化！", host.Text(Guide));
             Assert.True(Finished(GuideType.EggGuide));
             host.Execute("wait 3.5");
-            Assert.False(Visible(host, "GlobalGuide"));
+            Assert.False(host.Shown("GlobalGuide"));
         }
 
         [Fact]
@@ -197,18 +191,18 @@ namespace Tests
             if (Sandbox.Enter(this)) return;
             GameHost host = Play.Start(Saved(6, GuideType.BasicGuide | GuideType.RareDollGuide | GuideType.UpgradeClawGuide | GuideType.EggGuide));
             Assert.Equal("娃娃机可以升级了，更高收益、更多爪子、新的娃娃在等你！", host.Text(Guide));
-            Assert.True(Visible(host, "GlobalGuide/Click"));
+            Assert.True(host.Shown("GlobalGuide/Click"));
 
             host.Execute("click MenuBtn");
-            Assert.False(Visible(host, "GlobalGuide/FishBubbleTxt"));
+            Assert.False(host.Shown("GlobalGuide/FishBubbleTxt"));
             host.Execute("click Frame/MachineEhance");
             Assert.Equal("升级娃娃机可解锁更多娃娃，提升抓娃娃的金币收益与出战爪子的数量\\n", host.Text("GlobalGuide/GuideTxtLarge/MsgMask/Text"));
             host.Execute("wait 2.5");
             host.Execute("click GlobalGuide/TextMask");
-            Assert.True(Visible(host, "GlobalGuide/Click"));
+            Assert.True(host.Shown("GlobalGuide/Click"));
             host.Execute("click Frame/CenterBtn");
             Assert.True(Finished(GuideType.UpgradeMachineGuide));
-            Assert.False(Visible(host, "GlobalGuide"));
+            Assert.False(host.Shown("GlobalGuide"));
         }
 
         [Fact]
@@ -224,7 +218,7 @@ namespace Tests
             host.Execute("wait 4");
             Assert.Equal(0, (int)dm.Get(ValueType.FreeLottery));
             Assert.Equal(4, (int)dm.Get(ValueType.GetPowerByADTimes));
-            Assert.True(Visible(host, "TipsList/MissionReward"));
+            Assert.True(host.Shown("TipsList/MissionReward"));
 
             // the same day: nothing comes back; then the clock moves on by a day
             host.Execute("wait 1");
@@ -236,8 +230,8 @@ namespace Tests
             Assert.Equal(5, (int)dm.Get(ValueType.GetPowerByADTimes));
             Assert.Equal(3, Singleton<MissionManager>.Instance.m_allMissions.Count);
             Assert.All(Singleton<MissionManager>.Instance.m_allMissions, m => Assert.Equal(0, m.GetCurAmount()));
-            Assert.True(Visible(host, "TipsList/FreeLottery"));
-            Assert.False(Visible(host, "TipsList/MissionReward"));
+            Assert.True(host.Shown("TipsList/FreeLottery"));
+            Assert.False(host.Shown("TipsList/MissionReward"));
         }
 
         [Fact]
@@ -246,21 +240,21 @@ namespace Tests
             if (Sandbox.Enter(this)) return;
             GameHost host = NewPlayer();
             Assert.Equal("2", host.Text("MenuBtn/RedPoint/Text"));
-            Assert.True(Visible(host, "TipsList/FreeLottery"));
-            Assert.False(Visible(host, "TipsList/MissionReward"));
+            Assert.True(host.Shown("TipsList/FreeLottery"));
+            Assert.False(host.Shown("TipsList/MissionReward"));
 
             SpinFreeLottery(host);
             Assert.Equal("旋转转盘<color=#D9B03FFF>1/1</color>次", host.Text("TaskTip/Frame/TextFrame/Text"));
             host.Execute("click LotteryFrame/CloseBtn");
-            Assert.False(Visible(host, "TipsList/FreeLottery"));
-            Assert.True(Visible(host, "TipsList/MissionReward"));
+            Assert.False(host.Shown("TipsList/FreeLottery"));
+            Assert.True(host.Shown("TipsList/MissionReward"));
             host.Execute("click MenuBtn");
             Assert.Equal("2", host.Text("MenuBtn/RedPoint/Text"));
-            Assert.False(Visible(host, "Frame/DayDraw/RedPoint"));
-            Assert.True(Visible(host, "Frame/Tasks/RedPoint"));
-            Assert.True(Visible(host, "Frame/Shop/RedPoint"));
+            Assert.False(host.Shown("Frame/DayDraw/RedPoint"));
+            Assert.True(host.Shown("Frame/Tasks/RedPoint"));
+            Assert.True(host.Shown("Frame/Shop/RedPoint"));
             host.Execute("wait 4");
-            Assert.False(Visible(host, "TaskTip"));
+            Assert.False(host.Shown("TaskTip"));
         }
 
         [Fact]
@@ -274,9 +268,9 @@ namespace Tests
             Assert.Equal("获得第一块拼图后解锁", host.Text("MessageTip/Text"));
 
             host.Execute("wait 2.5");
-            Assert.False(Visible(host, "MessageTip"));
+            Assert.False(host.Shown("MessageTip"));
             host.Execute("wait 3");
-            Assert.False(Visible(host, "Bubble/RubbishBinBubble"));
+            Assert.False(host.Shown("Bubble/RubbishBinBubble"));
             // each minute the cat tells one of the things waiting: here the free lottery or the free diamonds
             host.Execute("wait 55");
             Assert.Contains(host.Text("Bubble/CatBubble/Text"), new[] { "免费的抽奖不试试么？", "商店里每天都有一份免费的钻石可以领哦！" });
@@ -308,7 +302,7 @@ namespace Tests
             dm.m_powerLastUpdateTime = DateTime.UtcNow.AddHours(-10);
             host.Execute("wait 0.5");
             Assert.Equal("30", host.Text("Banner/Energy/Text"));
-            Assert.False(Visible(host, "Banner/Energy/Text/Bubble"));
+            Assert.False(host.Shown("Banner/Energy/Text/Bubble"));
         }
     }
 }

@@ -7,11 +7,6 @@ namespace Tests
     // Issue 9, first half: the menu, machines, settings, shop and energy.
     public class MenuTests
     {
-        static bool Shown(GameHost host, string path)
-        {
-            return !host.Execute("show " + path).StartsWith("show: no active object");
-        }
-
         static int MachineLV(int id)
         {
             return Singleton<DataManager>.Instance.Get<int, int>(ValueType.MachineLV, id);
@@ -39,17 +34,17 @@ namespace Tests
             {
                 host.Execute("click MenuBtn");
                 host.Execute("click Menu/Frame/" + b[0]);
-                Assert.False(Shown(host, "Menu"), b[0]);
-                Assert.True(Shown(host, b[1]), b[0]);
+                Assert.False(host.Shown("Menu"), b[0]);
+                Assert.True(host.Shown(b[1]), b[0]);
                 host.Execute("click " + b[2]);
-                Assert.False(Shown(host, b[1]), b[0]);
+                Assert.False(host.Shown(b[1]), b[0]);
             }
             host.Execute("click MenuBtn");
             host.Execute("click Menu/Frame/Close");
             host.Execute("wait 1");
 
-            Assert.False(Shown(host, "Menu"));
-            Assert.True(Shown(host, "Main/StartBtn"));
+            Assert.False(host.Shown("Menu"));
+            Assert.True(host.Shown("Main/StartBtn"));
             Assert.DoesNotContain("Exception", Play.Log.ToString());
         }
 
@@ -93,7 +88,7 @@ namespace Tests
             Assert.Equal(1, MachineLV(2));
             Assert.Equal("娃娃机更换成功！", Tip(host));
             Assert.Equal("Sprites/MachineTexture/TopPic2", GameObject.Find("Sprites/Machine").GetComponent<SpriteRenderer>().sprite.name);
-            Assert.True(Shown(host, "MainBtnRoot/MainBtn2"));
+            Assert.True(host.Shown("MainBtnRoot/MainBtn2"));
 
             host.Execute("click Frame/LeftBtn");
             Assert.Equal("萌宠娃娃机", host.Text("MachineEnhance/Frame/NameBG/Text"));
@@ -101,8 +96,8 @@ namespace Tests
 
             Assert.Equal(7, (int)Singleton<DataManager>.Instance.Get(ValueType.CurMachineKey));
             Assert.Equal("Sprites/MachineTexture/TopPic1", GameObject.Find("Sprites/Machine").GetComponent<SpriteRenderer>().sprite.name);
-            Assert.True(Shown(host, "MainBtnRoot/MainBtn1"));
-            Assert.False(Shown(host, "MainBtnRoot/MainBtn2"));
+            Assert.True(host.Shown("MainBtnRoot/MainBtn1"));
+            Assert.False(host.Shown("MainBtnRoot/MainBtn2"));
         }
 
         [Fact]
@@ -119,7 +114,7 @@ namespace Tests
 
             host.Execute("click Frame/RightBtn");
             Assert.Equal("上一个娃娃机未达到最高等级", host.Text("MachineEnhance/Frame/HighestLevel"));
-            Assert.False(Shown(host, "MachineEnhance/Frame/CenterBtn"));
+            Assert.False(host.Shown("MachineEnhance/Frame/CenterBtn"));
             host.Execute("click Frame/NameBG/Text/Select");
             Assert.Equal("请先解锁该娃娃机", Tip(host));
             Assert.Equal(1, (int)Singleton<DataManager>.Instance.Get(ValueType.CurMachineKey));
@@ -208,7 +203,7 @@ namespace Tests
             host.Execute("click Frame/WatchAD");
             host.Execute("wait 4");
             Assert.Equal("35", host.Text("Banner/Energy/Text"));
-            Assert.False(Shown(host, "BuyResource"));
+            Assert.False(host.Shown("BuyResource"));
 
             Singleton<DataManager>.Instance.AddValue(ValueType.Diamond, 30);
             host.Execute("click Energy/Button");
@@ -218,7 +213,7 @@ namespace Tests
 
             Assert.Equal("55", host.Text("Banner/Energy/Text"));
             Assert.Equal("0", host.Text("Banner/Diamond/Text"));
-            Assert.False(Shown(host, "BuyResource"));
+            Assert.False(host.Shown("BuyResource"));
         }
     }
 }

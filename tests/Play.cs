@@ -23,6 +23,20 @@ namespace Tests
             return GameHost.Start(data ?? NewDataFolder(), platform, Log);
         }
 
+        // A new player who has finished the basic tutorial (it resets gold and energy at every start until then).
+        public static GameHost PastTutorial(string data = null)
+        {
+            GameHost host = Start(data);
+            Singleton<RalriDor.PlayerGuide>.Instance.FinishGuide(RalriDor.GuideType.BasicGuide);
+            return host;
+        }
+
+        // Whether an active object stands at path.
+        public static bool Shown(this GameHost host, string path)
+        {
+            return !host.Execute("show " + path).StartsWith("show: no active object");
+        }
+
         // The text shown at path, as `show` prints it: the part in quotes on its first line.
         public static string Text(this GameHost host, string path)
         {

@@ -26,11 +26,6 @@ namespace Tests
                 + (int)Data.Get(ValueType.Power) + " " + (int)Data.Get(ValueType.DoubleCatGoldMinutes);
         }
 
-        static bool Shown(GameHost host, string path)
-        {
-            return !host.Execute("show " + path).StartsWith("show: no active object");
-        }
-
         static void OwnDolls(params int[] keys)
         {
             Data.dollkeylist.AddRange(keys);
@@ -111,12 +106,12 @@ namespace Tests
             if (Sandbox.Enter(this)) return;
             GameHost host = Player();
             Data.SetValue(ValueType.Level, 7);
-            Assert.False(Shown(host, "RareVideo"));
+            Assert.False(host.Shown("RareVideo"));
 
             for (int round = 0; round < 2; round++)
             {
                 host.Execute("click StartBtn");
-                for (int i = 0; i < 40 && !Shown(host, "Main/StartBtn"); i++)
+                for (int i = 0; i < 40 && !host.Shown("Main/StartBtn"); i++)
                 {
                     host.Execute("wait 5");
                     host.Execute("click ComfirmBtn");
@@ -126,7 +121,7 @@ namespace Tests
             host.Execute("click RareVideo/Button");
             host.Execute("wait 3.5");
             Assert.Equal(1, MonoSingleton<DollManager>.Instance.AdsRareNum);
-            Assert.False(Shown(host, "RareVideo/Button"));
+            Assert.False(host.Shown("RareVideo/Button"));
 
             host.Execute("click StartBtn");
             host.Execute("wait 2");
@@ -147,7 +142,7 @@ namespace Tests
             GameHost host = Player();
             Data.SetValue(ValueType.AdsLottery, 1);
             host.Execute("click FreeLottery/Button");
-            Assert.False(Shown(host, "Lottery/ShowFrame"));
+            Assert.False(host.Shown("Lottery/ShowFrame"));
 
             string before = Wealth();
             host.Execute("click LotteryFrame/Button2");
@@ -191,8 +186,8 @@ namespace Tests
             Assert.Equal("X3", host.Text("EggReward/Frame/Desc"));
             Assert.Equal(lack - 3, Singleton<EnhanceManager>.Instance.GetLackOfChipNum());
             host.Execute("click Frame/ComfirmBtn");
-            Assert.False(Shown(host, "EggReward"));
-            Assert.False(Shown(host, "EggBtn"));
+            Assert.False(host.Shown("EggReward"));
+            Assert.False(host.Shown("EggBtn"));
         }
 
         [Fact]
@@ -251,7 +246,7 @@ namespace Tests
             host.Execute("click EarnPopUp/RewardBtn");
             host.Execute("wait 3.5");
             Assert.Equal(2840, Data.Get(BigValueType.Money).m_innerValue);
-            Assert.False(Shown(host, "EarnPopUp"));
+            Assert.False(host.Shown("EarnPopUp"));
         }
 
         [Fact]

@@ -12,14 +12,14 @@ namespace Tests
         public void StartBtn_costs_power_and_a_caught_doll_adds_its_gold()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = NewPlayer();
+            GameHost host = Play.PastTutorial();
 
             host.Execute("click StartBtn");
             host.Execute("wait 1.5");
             Assert.Equal("25", host.Text("Banner/Energy/Text"));
             Assert.Contains("Doll_", host.Execute("show Dolls"));
 
-            for (int i = 0; i < 300 && !Shown(host, "FlyText"); i++)
+            for (int i = 0; i < 300 && !host.Shown("FlyText"); i++)
             {
                 host.Execute("wait 0.1");
             }
@@ -34,13 +34,13 @@ namespace Tests
         public void Catching_every_doll_wins_and_Settle_leads_back_to_the_main_screen()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = NewPlayer();
+            GameHost host = Play.PastTutorial();
 
             host.Execute("click StartBtn");
             HashSet<string> seen = Sweep(host, "Settle", 90f, "RareDollShow", "Warning/Bo2", "Warning/Bo3");
 
             Assert.Equal(3, seen.Count);
-            Assert.True(Shown(host, "Settle/Result/Win"));
+            Assert.True(host.Shown("Settle/Result/Win"));
             Assert.Equal(Gold() - 500, int.Parse(host.Text("Settle/GoldEarn/Earn")), 1.01);
             Assert.Contains("Doll_", host.Execute("show Settle/Dolls/DollsList"));
             Assert.Equal(30, (int)Singleton<DataManager>.Instance.Get(ValueType.Power));
@@ -48,8 +48,8 @@ namespace Tests
             host.Execute("click NormalAwardBtn");
             host.Execute("click RareDollShow/ComfirmBtn");
             host.Execute("wait 1");
-            Assert.False(Shown(host, "Settle"));
-            Assert.True(Shown(host, "Main/StartBtn"));
+            Assert.False(host.Shown("Settle"));
+            Assert.True(host.Shown("Main/StartBtn"));
             Assert.Equal("2", host.Text("Main/Level/CurrentLevel/Text"));
         }
 
@@ -57,15 +57,15 @@ namespace Tests
         public void ReliveBtn_lowers_the_board_and_the_round_goes_on()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = LoseRound(NewPlayer());
+            GameHost host = LoseRound(Play.PastTutorial());
             float raised = Board();
 
             host.Execute("click ReliveBtn");
-            Assert.True(Shown(host, "Adver"));
+            Assert.True(host.Shown("Adver"));
             host.Execute("wait 4");
 
-            Assert.False(Shown(host, "Relive"));
-            Assert.False(Shown(host, "Settle"));
+            Assert.False(host.Shown("Relive"));
+            Assert.False(host.Shown("Settle"));
             Assert.True(Board() < raised - 2f);
             Assert.Equal(GameState.Running, MonoSingleton<GameFrameWork>.Instance.GetGameState());
         }
@@ -74,12 +74,12 @@ namespace Tests
         public void Letting_the_relive_count_run_out_settles_a_loss()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = LoseRound(NewPlayer());
+            GameHost host = LoseRound(Play.PastTutorial());
 
             Assert.Equal("3", host.Text("Relive/Timer"));
             host.Execute("wait 3.5");
 
-            Assert.True(Shown(host, "Settle/Result/Lose"));
+            Assert.True(host.Shown("Settle/Result/Lose"));
             host.Execute("click NormalAwardBtn");
             host.Execute("wait 1");
             Assert.Equal("1", host.Text("Main/Level/CurrentLevel/Text"));
@@ -90,13 +90,13 @@ namespace Tests
         public void StartBtn_with_too_little_power_opens_BuyResource_instead()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = NewPlayer();
+            GameHost host = Play.PastTutorial();
             Singleton<DataManager>.Instance.SetValue(ValueType.Power, 4);
 
             host.Execute("click StartBtn");
             host.Execute("wait 2");
 
-            Assert.True(Shown(host, "BuyResource"));
+            Assert.True(host.Shown("BuyResource"));
             Assert.False(MonoSingleton<GameFrameWork>.Instance.IsPlaying());
             Assert.DoesNotContain("Doll_", host.Execute("show Dolls"));
         }
@@ -105,25 +105,25 @@ namespace Tests
         public void CriticalAwardBtn_doubles_the_rounds_gold_after_the_ad()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = NewPlayer();
+            GameHost host = Play.PastTutorial();
             host.Execute("click StartBtn");
             Sweep(host, "Settle", 90f);
             double earned = MonoSingleton<DollManager>.Instance.GetTotalGold().m_innerValue, gold = Gold();
-            Assert.True(Shown(host, "Settle/Result/Win"));
+            Assert.True(host.Shown("Settle/Result/Win"));
 
             host.Execute("click CriticalAwardBtn");
             host.Execute("wait 3.5");
 
             Assert.Equal(gold + 2 * earned, Gold(), 6);
-            Assert.False(Shown(host, "Settle"));
-            Assert.True(Shown(host, "Main/StartBtn"));
+            Assert.False(host.Shown("Settle"));
+            Assert.True(host.Shown("Main/StartBtn"));
         }
 
         [Fact]
         public void CriticalAwardBtn_with_full_reward_energy_multiplies_the_gold_in_RandReward()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = NewPlayer();
+            GameHost host = Play.PastTutorial();
             Singleton<DataManager>.Instance.SetValue(ValueType.RewardEnergy, CommonValues.s_iCriticalSettleInterval - 1);
             host.Execute("click StartBtn");
             Sweep(host, "Settle", 90f);
@@ -132,13 +132,13 @@ namespace Tests
             host.Execute("click CriticalAwardBtn");
             host.Execute("wait 3.2");
 
-            Assert.True(Shown(host, "RandReward"));
+            Assert.True(host.Shown("RandReward"));
             double times = System.Math.Round((Gold() - gold) / earned);
             Assert.InRange(times, 5, 9);
             Assert.Equal(gold + times * earned, Gold(), 6);
             Assert.Equal(0, (int)Singleton<DataManager>.Instance.Get(ValueType.RewardEnergy));
             host.Execute("wait 3");
-            Assert.False(Shown(host, "RandReward"));
+            Assert.False(host.Shown("RandReward"));
         }
 
         // A claw far weaker than the doll (level 1 against level 40's HP) drops it at once where it grabbed it: on
@@ -147,7 +147,7 @@ namespace Tests
         public void A_doll_too_strong_for_the_claw_falls_back_onto_the_board()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = NewPlayer();
+            GameHost host = Play.PastTutorial();
             FinishGuides();
             Singleton<DataManager>.Instance.SetValue(ValueType.Level, 40);
 
@@ -167,7 +167,7 @@ namespace Tests
         public void Claws_spread_past_the_walls_by_the_drag_come_back_up()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = NewPlayer();
+            GameHost host = Play.PastTutorial();
             MachineDataManager machines = Singleton<MachineDataManager>.Instance;
             for (int i = 0; i < 6; i++)
             {
@@ -220,13 +220,6 @@ namespace Tests
             return host.Text("Main/Level/NextLevel/Text");
         }
 
-        static GameHost NewPlayer()
-        {
-            GameHost host = Play.Start();
-            Singleton<RalriDor.PlayerGuide>.Instance.FinishGuide(RalriDor.GuideType.BasicGuide);
-            return host;
-        }
-
         static void FinishGuides()
         {
             foreach (RalriDor.GuideType guide in System.Enum.GetValues<RalriDor.GuideType>())
@@ -248,12 +241,12 @@ namespace Tests
                 host.Execute("mouse move 544 900");
                 host.Execute("mouse move 545 900");
             }
-            for (int i = 0; i < 400 && !Shown(host, "Relive"); i++)
+            for (int i = 0; i < 400 && !host.Shown("Relive"); i++)
             {
                 host.Execute("click RareDollShow/ComfirmBtn");
                 host.Execute("wait 0.1");
             }
-            Assert.True(Shown(host, "Relive"));
+            Assert.True(host.Shown("Relive"));
             return host;
         }
 
@@ -264,13 +257,13 @@ namespace Tests
             int[] xs = { 228, 282, 336, 390, 444, 390, 336, 282 };
             HashSet<string> seen = new HashSet<string>();
             host.Execute("mouse down 228 900");
-            for (int k = 0; k * 0.6f < seconds && !Shown(host, until); k++)
+            for (int k = 0; k * 0.6f < seconds && !host.Shown(until); k++)
             {
                 host.Execute("mouse move " + xs[k % xs.Length] + " 900");
                 host.Execute("wait 0.6");
                 foreach (string path in watch)
                 {
-                    if (Shown(host, path))
+                    if (host.Shown(path))
                     {
                         seen.Add(path);
                     }
@@ -278,11 +271,6 @@ namespace Tests
             }
             host.Execute("mouse up 282 900");
             return seen;
-        }
-
-        static bool Shown(GameHost host, string path)
-        {
-            return !host.Execute("show " + path).StartsWith("show:");
         }
 
         static double Gold()

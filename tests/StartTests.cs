@@ -26,8 +26,7 @@ namespace Tests
         // The basic guide resets gold and energy at every start until it is finished, so the first session ends it.
         public static string FirstSession(string data)
         {
-            GameHost host = Play.Start(data);
-            Singleton<RalriDor.PlayerGuide>.Instance.FinishGuide(RalriDor.GuideType.BasicGuide);
+            GameHost host = Play.PastTutorial(data);
             host.Execute("click AddMoneyBtn");
             host.Execute("wait 0.5");
             host.Execute("quit");

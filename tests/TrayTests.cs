@@ -12,14 +12,6 @@ namespace Tests
     {
         const string SellBin = "630 240";
 
-        // A player past the basic guide: five level-1 claws in slots 0-4, 500 gold, level 1.
-        static GameHost Player()
-        {
-            GameHost host = Play.Start();
-            Singleton<PlayerGuide>.Instance.FinishGuide(GuideType.BasicGuide);
-            return host;
-        }
-
         // A first session that finishes every guide at the given level and quits: the main panel reads the
         // UpgradeClaw guide (EnhanceBtn open or locked) when it is built, at the next boot.
         public static void GuidesDone(string data, int level)
@@ -79,16 +71,11 @@ namespace Tests
             return Singleton<DataManager>.Instance.Get(BigValueType.Money);
         }
 
-        static bool Shown(GameHost host, string path)
-        {
-            return !host.Execute("show " + path).StartsWith("show: no active object");
-        }
-
         [Fact]
         public void Buy_costs_the_price_shown_and_fills_the_first_free_slot()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Player();
+            GameHost host = Play.PastTutorial();
             host.Execute("click AddMoneyBtn");
             BigValue before = Gold();
 
@@ -105,7 +92,7 @@ namespace Tests
         public void Buy_is_refused_in_the_cat_bubble_when_gold_is_short_or_the_tray_is_full()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Player();
+            GameHost host = Play.PastTutorial();
             host.Execute("click BuyBtn");
             host.Execute("click BuyBtn");
             Assert.Equal("金币不足，无法抽取勾爪", host.Text("CatBubble/Text"));
@@ -124,7 +111,7 @@ namespace Tests
         public void Two_claws_of_one_level_merge_into_a_new_top_level_and_the_machine_follows()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Player();
+            GameHost host = Play.PastTutorial();
             host.Execute("click BuyBtn");
             Assert.Equal("1 1 1 1 1", Hands());
 
@@ -139,7 +126,7 @@ namespace Tests
         public void A_merge_down_to_fewer_claws_than_the_machine_fields_asks_first()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Player();
+            GameHost host = Play.PastTutorial();
 
             Drag(host, At(1), At(0));
             Assert.StartsWith("本次合成后，勾爪数量少于可出战数量", host.Text("MessageBox/ShowFrame/Desc"));
@@ -157,7 +144,7 @@ namespace Tests
         public void Claws_of_different_levels_swap_slots()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Player();
+            GameHost host = Play.PastTutorial();
             host.Execute("click BuyBtn");
             Merge(host, 5, 0);
 
@@ -171,7 +158,7 @@ namespace Tests
         public void The_unlock_reward_ad_gives_level_times_5_diamonds()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Player();
+            GameHost host = Play.PastTutorial();
             host.Execute("click BuyBtn");
             Drag(host, At(5), At(0));
 
@@ -179,14 +166,14 @@ namespace Tests
             host.Execute("wait 3.5");
 
             Assert.Equal("10", host.Text("Banner/Diamond/Text"));
-            Assert.False(Shown(host, "UnlockReward"));
+            Assert.False(host.Shown("UnlockReward"));
         }
 
         [Fact]
         public void A_claw_dropped_on_the_sell_bin_pays_level_times_200_gold()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Player();
+            GameHost host = Play.PastTutorial();
             host.Execute("click AddMoneyBtn");
             for (int i = 0; i < 3; i++) host.Execute("click BuyBtn");
             Merge(host, 5, 0);
@@ -210,7 +197,7 @@ namespace Tests
         public void The_top_level_claw_cannot_be_sold()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Player();
+            GameHost host = Play.PastTutorial();
             host.Execute("click BuyBtn");
             Merge(host, 5, 0);
 
@@ -267,7 +254,7 @@ namespace Tests
         static void Round(GameHost host)
         {
             host.Execute("click StartBtn");
-            for (int i = 0; i < 12 && !Shown(host, "Main/StartBtn"); i++)
+            for (int i = 0; i < 12 && !host.Shown("Main/StartBtn"); i++)
             {
                 host.Execute("wait 10");
                 host.Execute("click ComfirmBtn");
@@ -281,7 +268,7 @@ namespace Tests
             if (Sandbox.Enter(this)) return;
             GameHost host = Returning(7);
             host.Execute("click EnhanceBtn");
-            Assert.False(Shown(host, "EnhanceSelect/AdsButton"));
+            Assert.False(host.Shown("EnhanceSelect/AdsButton"));
             host.Execute("click EnhanceSelect/Close");
 
             Round(host);
@@ -291,7 +278,7 @@ namespace Tests
             host.Execute("wait 3.5");
 
             Assert.Equal(5, DaldeTro.CommonMethod.GetMaxLevelClaw());
-            Assert.True(Shown(host, "EnhanceSelect/AdsBrand"));
+            Assert.True(host.Shown("EnhanceSelect/AdsBrand"));
             host.Execute("click EnhanceSelect/Close");
             host.Execute("click StartBtn");
             host.Execute("wait 1.5");
