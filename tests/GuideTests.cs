@@ -13,22 +13,6 @@ namespace Tests
     {
         const string Guide = "GlobalGuide/FishBubbleTxt/MsgMask/Text";
 
-        // A player saved at the given level with the given guides finished (a first session sets it and quits).
-        static string Saved(int level, GuideType finished)
-        {
-            string data = Play.NewDataFolder();
-            Sandbox.Run(typeof(GuideTests), nameof(Save), data, level, (int)finished);
-            return data;
-        }
-
-        public static void Save(string data, int level, int finished)
-        {
-            GameHost host = Play.Start(data);
-            Singleton<PlayerGuide>.Instance.FinishGuide((GuideType)finished);
-            Singleton<DataManager>.Instance.SetValue(ValueType.Level, level);
-            host.Execute("quit");
-        }
-
         // The next session on data: the screen under path after boot.
         public static string Show(string data, string path)
         {
@@ -121,7 +105,7 @@ namespace Tests
         public void Rare_doll_guide_starts_on_level_2_and_ends_when_the_rare_doll_is_caught()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Play.Start(Saved(2, GuideType.BasicGuide));
+            GameHost host = Play.Start(Play.Saved(2, GuideType.BasicGuide));
             Assert.False(host.Shown("GlobalGuide"));
 
             host.Execute("click StartBtn");
@@ -136,7 +120,7 @@ namespace Tests
         public void Upgrade_claw_guide_starts_on_level_3_and_leads_from_the_caught_chip_to_unlocking_it()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Play.Start(Saved(3, GuideType.BasicGuide | GuideType.RareDollGuide));
+            GameHost host = Play.Start(Play.Saved(3, GuideType.BasicGuide | GuideType.RareDollGuide));
             host.Execute("click StartBtn");
             host.Execute("wait 1.5");
             Assert.Equal("单局内有概率获得勾爪拼图，用于强化勾爪", host.Text(Guide));
@@ -161,7 +145,7 @@ namespace Tests
         public void Egg_guide_starts_on_level_4_and_points_to_the_caught_egg()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Play.Start(Saved(4, GuideType.BasicGuide | GuideType.RareDollGuide | GuideType.UpgradeClawGuide));
+            GameHost host = Play.Start(Play.Saved(4, GuideType.BasicGuide | GuideType.RareDollGuide | GuideType.UpgradeClawGuide));
             host.Execute("click StartBtn");
             // aim the claws at the egg until one catches it (new dolls open their show panel: close it)
             Until(host, () =>
@@ -189,7 +173,7 @@ namespace Tests
         public void Upgrade_machine_guide_starts_on_level_6_and_leads_through_the_menu_to_the_upgrade_button()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Play.Start(Saved(6, GuideType.BasicGuide | GuideType.RareDollGuide | GuideType.UpgradeClawGuide | GuideType.EggGuide));
+            GameHost host = Play.Start(Play.Saved(6, GuideType.BasicGuide | GuideType.RareDollGuide | GuideType.UpgradeClawGuide | GuideType.EggGuide));
             Assert.Equal("娃娃机可以升级了，更高收益、更多爪子、新的娃娃在等你！", host.Text(Guide));
             Assert.True(host.Shown("GlobalGuide/Click"));
 

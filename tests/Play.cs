@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using Host;
+using RalriDor;
 using UnityEngine;
 
 namespace Tests
@@ -9,6 +11,8 @@ namespace Tests
     static class Play
     {
         public static StringWriter Log;
+
+        public static readonly GuideType AllGuides = (GuideType)Enum.GetValues<GuideType>().Sum(g => (int)g);
 
         public static string NewDataFolder()
         {
@@ -23,11 +27,27 @@ namespace Tests
             return GameHost.Start(data ?? NewDataFolder(), platform, Log);
         }
 
+        // The data folder of a player saved at level with the given guides finished (a first session sets it, quits).
+        public static string Saved(int level, GuideType finished)
+        {
+            string data = NewDataFolder();
+            Sandbox.Run(typeof(Play), nameof(Save), data, level, (int)finished);
+            return data;
+        }
+
+        public static void Save(string data, int level, int finished)
+        {
+            GameHost host = Start(data);
+            Singleton<PlayerGuide>.Instance.FinishGuide((GuideType)finished);
+            Singleton<DataManager>.Instance.SetValue(global::ValueType.Level, level);
+            host.Execute("quit");
+        }
+
         // A new player who has finished the basic tutorial (it resets gold and energy at every start until then).
         public static GameHost PastTutorial(string data = null)
         {
             GameHost host = Start(data);
-            Singleton<RalriDor.PlayerGuide>.Instance.FinishGuide(RalriDor.GuideType.BasicGuide);
+            Singleton<PlayerGuide>.Instance.FinishGuide(GuideType.BasicGuide);
             return host;
         }
 

@@ -13,10 +13,7 @@ namespace Tests
         static GameHost Player(string data = null)
         {
             GameHost host = Play.Start(data);
-            foreach (GuideType guide in Enum.GetValues<GuideType>())
-            {
-                Singleton<PlayerGuide>.Instance.FinishGuide(guide);
-            }
+            Singleton<PlayerGuide>.Instance.FinishGuide(Play.AllGuides);
             return host;
         }
 

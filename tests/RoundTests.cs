@@ -147,8 +147,8 @@ namespace Tests
         public void A_doll_too_strong_for_the_claw_falls_back_onto_the_board()
         {
             if (Sandbox.Enter(this)) return;
-            GameHost host = Play.PastTutorial();
-            FinishGuides();
+            GameHost host = Play.Start();
+            Singleton<RalriDor.PlayerGuide>.Instance.FinishGuide(Play.AllGuides);
             Singleton<DataManager>.Instance.SetValue(ValueType.Level, 40);
 
             host.Execute("click StartBtn");
@@ -201,31 +201,14 @@ namespace Tests
         [Fact]
         public void A_player_at_level_40_boots_to_the_level_strip()
         {
-            string data = Play.NewDataFolder();
-            Sandbox.Run(typeof(RoundTests), nameof(SaveLevel), data, 40);
+            string data = Play.Saved(40, Play.AllGuides);
             Assert.Equal("41", (string)Sandbox.Run(typeof(RoundTests), nameof(NextLevelShown), data));
-        }
-
-        public static void SaveLevel(string data, int level)
-        {
-            GameHost host = Play.Start(data);
-            FinishGuides();
-            Singleton<DataManager>.Instance.SetValue(ValueType.Level, level);
-            host.Execute("quit");
         }
 
         public static string NextLevelShown(string data)
         {
             GameHost host = Play.Start(data);
             return host.Text("Main/Level/NextLevel/Text");
-        }
-
-        static void FinishGuides()
-        {
-            foreach (RalriDor.GuideType guide in System.Enum.GetValues<RalriDor.GuideType>())
-            {
-                Singleton<RalriDor.PlayerGuide>.Instance.FinishGuide(guide);
-            }
         }
 
         // Starts a round with the finger held at the machine's right edge from the start (moved to and fro by a

@@ -12,21 +12,10 @@ namespace Tests
     {
         const string SellBin = "630 240";
 
-        // A first session that finishes every guide at the given level and quits: the main panel reads the
-        // UpgradeClaw guide (EnhanceBtn open or locked) when it is built, at the next boot.
-        public static void GuidesDone(string data, int level)
-        {
-            GameHost host = Play.Start(data);
-            foreach (GuideType guide in Enum.GetValues<GuideType>()) Singleton<PlayerGuide>.Instance.FinishGuide(guide);
-            Singleton<DataManager>.Instance.SetValue(GameValue.Level, level);
-            host.Execute("quit");
-        }
-
+        // The main panel reads the UpgradeClaw guide (EnhanceBtn open or locked) when it is built: a saved player.
         static GameHost Returning(int level)
         {
-            string data = Play.NewDataFolder();
-            Sandbox.Run(typeof(TrayTests), nameof(GuidesDone), data, level);
-            return Play.Start(data);
+            return Play.Start(Play.Saved(level, Play.AllGuides));
         }
 
         // Screen pixel of tray slot i (0-4 row 1, 5-9 row 2).
