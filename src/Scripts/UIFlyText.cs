@@ -18,18 +18,7 @@ public class UIFlyText : MonoBehaviour
         m_icon = transform.Find("Icon").GetComponent<Image>();
         m_text.text = isNumber ? "+" + value : value;
         transform.position = pos;
-        switch (type)
-        {
-            case MoneyType.Coin:
-                m_icon.sprite = CommonMethod.GetSprite(CommonMethod.AtlasType.UI, "Gold");
-                break;
-            case MoneyType.Diamond:
-                m_icon.sprite = CommonMethod.GetSprite(CommonMethod.AtlasType.UI, "Diamond");
-                break;
-            case MoneyType.Power:
-                m_icon.sprite = CommonMethod.GetSprite(CommonMethod.AtlasType.UI, "Power");
-                break;
-        }
+        m_icon.sprite = CommonMethod.GetSprite(CommonMethod.AtlasType.UI, type == MoneyType.Coin ? "Gold" : type.ToString());
     }
 
     public void Play()
