@@ -148,11 +148,11 @@ namespace Host
                 {
                     return "click: " + path + " is not interactable\n";
                 }
-                button.onClick.Invoke();
+                Handle(button.onClick.Invoke);
             }
             else if (handler != null)
             {
-                handler.OnPointerClick(new PointerEventData(EventSystem.current));
+                Handle(() => handler.OnPointerClick(new PointerEventData(EventSystem.current)));
             }
             else
             {
@@ -160,6 +160,19 @@ namespace Host
             }
             EngineLoop.Step();
             return string.Empty;
+        }
+
+        // What the event system does with a click handler's exception: logs it and goes on.
+        static void Handle(Action click)
+        {
+            try
+            {
+                click();
+            }
+            catch (Exception e)
+            {
+                EngineLoop.LogException(e);
+            }
         }
 
         string Mouse(string rest)

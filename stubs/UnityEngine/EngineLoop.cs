@@ -143,7 +143,7 @@ namespace UnityEngine
         }
 
         // An exception thrown out of a message, coroutine or pointer handler: logged, and the loop goes on.
-        internal static void LogException(Exception e)
+        public static void LogException(Exception e)
         {
             if (e is System.Reflection.TargetInvocationException) e = e.InnerException;
             LogWriter.WriteLine("Exception: " + e.GetType().Name + ": " + e.Message);
