@@ -175,6 +175,9 @@ namespace Tests
 
 
             Drag(host, At(2), SellBin);
+            // a tap elsewhere before Confirm (on a phone, the tap on Confirm itself) is another mouse-up
+            host.Execute("mouse down 360 640");
+            host.Execute("mouse up 360 640");
             host.Execute("click ShowFrame/ConfirmBtn");
 
             Assert.Equal(before + 400, Gold());

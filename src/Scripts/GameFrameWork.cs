@@ -321,10 +321,11 @@ public class GameFrameWork : MonoSingleton<GameFrameWork> {
                             MessageBoxPanel panel = Singleton<UIControlManager>.Instance.JumpToPanel<MessageBoxPanel>(PanelType.MessageBox);
                             m_exItem = m_CurItem;
                             m_CurItem = null;
+                            Vector3 sellPos = hits[i].transform.position;
                             panel.SetMessage("本次出售后，勾爪数量少于可出战数量，会导致通关变得困难，是否仍要出售?",
                                 () =>
                                 {
-                                    SellItem(m_exItem, hits[i].transform.position);
+                                    SellItem(m_exItem, sellPos);
                                 }, () =>
                                 {
                                     if (m_exItem != null)
