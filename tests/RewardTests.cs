@@ -169,7 +169,10 @@ namespace Tests
         public static void OpenEgg(string data)
         {
             GameHost host = Play.Start(data);
+            // whole hours: the next egg may be more than a day away
+            Assert.StartsWith("31:59:", host.Text("EggBtn/Time"));
             host.Execute("click EggBtn/Button");
+            Assert.StartsWith("彩蛋在31:59:", host.Text("EggReward/Frame/Desc"));
             Assert.Equal("关 闭", host.Text("Frame/ComfirmBtn/Text"));
             host.Execute("click Frame/ComfirmBtn");
             Assert.Equal(1, (int)Data.Get(ValueType.HasEgg));

@@ -243,6 +243,19 @@ namespace Tests
             Assert.Equal(0, (int)Singleton<DataManager>.Instance.Get(GameValue.ClawsEnhanceLV));
         }
 
+        [Fact]
+        public void The_chip_pop_up_at_the_top_enhance_level_opens_the_top_level_page()
+        {
+            if (Sandbox.Enter(this)) return;
+            GameHost host = Play.Start();
+            // the debug routine enhances the claws to the top level and leaves the pop-up up
+            host.Execute("click AddChip");
+
+            host.Execute("click TipsList/GetClawChip/Button");
+
+            Assert.Equal("彩虹爪", host.Text("Enhance/Frame/ClawName"));
+        }
+
         static void Round(GameHost host)
         {
             host.Execute("click StartBtn");

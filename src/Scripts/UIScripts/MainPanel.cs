@@ -157,7 +157,7 @@ namespace DaldeTro
                         {
                             m_bTimeUp = false;
                             System.TimeSpan sp = diffTime - now;
-                            m_timeTxt.text = sp.Hours.ToString().PadLeft(2, '0') + ":" + sp.Minutes.ToString().PadLeft(2, '0') + ":" + sp.Seconds.ToString().PadLeft(2, '0');
+                            m_timeTxt.text = ((int)sp.TotalHours).ToString().PadLeft(2, '0') + ":" + sp.Minutes.ToString().PadLeft(2, '0') + ":" + sp.Seconds.ToString().PadLeft(2, '0');
                         }
                         else
                         {
@@ -1805,7 +1805,7 @@ namespace DaldeTro
                         {
                             Singleton<TipsManager>.Instance.SetPopUpTips(PopUpTipsType.GetClawChip, false);
                             int lv = (int)Singleton<DataManager>.Instance.Get(ValueType.ClawsEnhanceLV);
-                            if (lv + 1 <= Singleton<JsonConfigManager>.Instance.ClawsDic.Count)
+                            if (lv + 1 < Singleton<JsonConfigManager>.Instance.ClawsDic.Count)
                             {
                                 ++lv;
                             }

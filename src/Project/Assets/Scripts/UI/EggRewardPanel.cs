@@ -148,7 +148,7 @@ namespace DaldeTro
             if (time_result < 0)
             {
                 TimeSpan timeSpan = nextTime - time;
-                m_descText.text = "彩蛋在" + timeSpan.Hours.ToString().PadLeft(2, '0') + ":" +
+                m_descText.text = "彩蛋在" + ((int)timeSpan.TotalHours).ToString().PadLeft(2, '0') + ":" +
                                     timeSpan.Minutes.ToString().PadLeft(2, '0') + ":" +
                                     timeSpan.Seconds.ToString().PadLeft(2, '0') + "后可开启";
             }
