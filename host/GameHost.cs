@@ -112,7 +112,11 @@ namespace Host
             switch (args[0])
             {
                 case "wait":
-                    EngineLoop.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+                    if (!float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float seconds))
+                    {
+                        return "wait: <seconds>\n";
+                    }
+                    EngineLoop.Run(seconds);
                     return string.Empty;
                 case "click":
                     return Click(rest);
@@ -122,6 +126,10 @@ namespace Host
                     return Show(rest);
                 case "send":
                     string[] parts = rest.Split(' ', 3);
+                    if (parts.Length < 2)
+                    {
+                        return "send: <object> <method> <argument>\n";
+                    }
                     EngineLoop.SendMessage(parts[0], parts[1], parts.Length > 2 ? parts[2] : string.Empty);
                     EngineLoop.Step();
                     return string.Empty;
@@ -178,8 +186,11 @@ namespace Host
         string Mouse(string rest)
         {
             string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            float x = float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture);
-            float y = float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture);
+            if (p.Length < 3 || !float.TryParse(p[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float x)
+                || !float.TryParse(p[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float y))
+            {
+                return "mouse: down, move or up <x> <y>\n";
+            }
             switch (p[0])
             {
                 case "down":
