@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests
@@ -16,6 +17,7 @@ namespace Tests
             Assert.True(-gold < BigValue.s_zero);
             Assert.Equal(1024.0, BigValue.EnhancePow(2f, 10).m_innerValue);
             Assert.Equal(1.0, BigValue.EnhancePow(2f, 0).m_innerValue);
+            Assert.InRange(BigValue.EnhancePow(1.5f, 1000).m_innerValue, 1.2e176, 1.3e176);
         }
 
         [Theory]
@@ -27,9 +29,12 @@ namespace Tests
         [InlineData(3e9, "3.0B")]
         [InlineData(4e12, "4.0T")]
         [InlineData(5e15, "5.0aa")]
+        [InlineData(double.PositiveInfinity, "179.7dt")]
         public void ToIntString_shortens_by_thousands(double value, string shown)
         {
-            Assert.Equal(shown, new BigValue(value).ToIntString());
+            Task<string> text = Task.Run(() => new BigValue(value).ToIntString());
+            Assert.True(text.Wait(5000), "ToIntString did not return");
+            Assert.Equal(shown, text.Result);
         }
     }
 }

@@ -149,11 +149,11 @@ public struct BigValue : IEquatable<BigValue>
         {
             if (p < m_iMaxPLimit)
             {
-                bigValue *= (BigValue) (double) Mathf.Pow(n, (float) p);
+                bigValue *= (BigValue) Math.Pow(n, p);
             }
             else
             {
-                bigValue *= (BigValue) (double) Mathf.Pow(n, (float) m_iMaxPLimit);
+                bigValue *= (BigValue) Math.Pow(n, m_iMaxPLimit);
             }
             p -= m_iMaxPLimit;
         }
@@ -194,7 +194,7 @@ public struct BigValue : IEquatable<BigValue>
             return ((int) m_innerValue).ToString();
         }
         int i = 0;
-        double num = m_innerValue;
+        double num = Math.Min(m_innerValue, double.MaxValue);
         while (num >= 1000)
         {
             num /= 1000;
