@@ -86,6 +86,25 @@ namespace Tests
             Assert.Equal("25", host.Text("Banner/Energy/Text"));
         }
 
+        // The speed-down item holds the board at its start; clearing a wave meanwhile must not keep it down for the round.
+        [Fact]
+        public void A_wave_cleared_before_the_board_rose_lets_it_rise_in_the_next_wave()
+        {
+            if (Sandbox.Enter(this)) return;
+            GameHost host = Play.PastTutorial();
+            host.Execute("click StartBtn");
+            host.Execute("wait 1");
+            BuffManager.Instance.AddBuff(BuffType.DollSpeedDown);
+            float start = Board();
+
+            Sweep(host, "Warning/Bo2", 15f);
+            Assert.True(host.Shown("Warning/Bo2"));
+            Assert.Equal(start, Board());
+            host.Execute("wait 5");
+
+            Assert.True(Board() > start + 0.2f);
+        }
+
         [Fact]
         public void StartBtn_with_too_little_power_opens_BuyResource_instead()
         {

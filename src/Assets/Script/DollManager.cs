@@ -139,7 +139,7 @@ public class DollManager : MonoSingleton<DollManager> {
                 break;
             case BoardState.MoveDown:
                 m_buttomBoard.transform.position -= new Vector3(0, Time.deltaTime * m_fMoveSpeed, 0.0f);
-                if (m_buttomBoard.transform.position.y < m_initBoardPos.y) {
+                if (m_buttomBoard.transform.position.y <= m_initBoardPos.y) {
                     m_buttomBoard.transform.position = m_initBoardPos;
                     StartBoardRaise(1000);
                 } else {
