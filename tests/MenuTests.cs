@@ -126,6 +126,7 @@ namespace Tests
             host.Execute("click MenuBtn");
             host.Execute("click Frame/Setting");
             host.Execute("click Frame/Button1");
+            SyviBex.AudioManager.Instance.ChangeMusicVolume(0.5f);
             string shown = host.Execute("show Setting/Frame");
             host.Execute("click Setting/Frame/Close");
             host.Execute("quit");
@@ -137,7 +138,8 @@ namespace Tests
             GameHost host = Play.Start(data);
             host.Execute("click MenuBtn");
             host.Execute("click Frame/Setting");
-            return host.Execute("show Setting/Frame") + SyviBex.AudioManager.Instance.GetMusicMute() + SyviBex.AudioManager.Instance.GetSoundMute();
+            return host.Execute("show Setting/Frame") + SyviBex.AudioManager.Instance.GetMusicMute() + SyviBex.AudioManager.Instance.GetSoundMute()
+                + SyviBex.AudioManager.Instance.GetMusicVolume();
         }
 
         [Fact]
@@ -149,7 +151,7 @@ namespace Tests
 
             string expected = "Frame\n  Close\n  Button1\n    Close\n  Button2\n    Open\n";
             Assert.Equal(expected, before.Replace("\r", ""));
-            Assert.Equal(expected + "TrueFalse", after.Replace("\r", ""));
+            Assert.Equal(expected + "TrueFalse0.5", after.Replace("\r", ""));
         }
 
         [Fact]

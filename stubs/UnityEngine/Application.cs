@@ -117,6 +117,11 @@ namespace UnityEngine
             Save();
         }
 
+        public static float GetFloat(string key, float defaultValue)
+        {
+            return Values.TryGetValue("float:" + key, out string s) ? float.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
+        }
+
         public static void SetFloat(string key, float value)
         {
             Values["float:" + key] = value.ToString("R", CultureInfo.InvariantCulture);

@@ -412,8 +412,8 @@ namespace SyviBex
 
         void Start()
         {
-            m_fMusicVolume = 1.0f;
-            m_fSoundVolume = 0.8f;
+            m_fMusicVolume = PlayerPrefs.GetFloat(m_musicVolumePrefs, 1.0f);
+            m_fSoundVolume = PlayerPrefs.GetFloat(m_soundVolumePrefs, 0.8f);
             ChangeMusicVolume(m_fMusicVolume);
             ChangeSoundVolume(m_fSoundVolume);
 
@@ -463,7 +463,7 @@ namespace SyviBex
 
             if (m_musicTweener != null)
             {
-                m_musicTweener.Pause();
+                m_musicTweener.Kill();
                 m_musicTweener = null;
             }
             m_musicTweener = DOTween.To(() => m_fMusicScale, (value) => m_fMusicScale = value, 0f, 2f).
@@ -488,7 +488,7 @@ namespace SyviBex
         {
             if (m_musicTweener != null)
             {
-                m_musicTweener.Pause();
+                m_musicTweener.Kill();
                 m_musicTweener = null;
             }
             m_musicSource.Stop();
