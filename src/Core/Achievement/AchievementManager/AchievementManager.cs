@@ -126,8 +126,13 @@ namespace RalriDor
             }
             else
             {
-                m_allAchieveData[k] = Create(k);
-                achieved = m_allAchieveData[k].ChangeAmount(amount);
+                data = Create(k);
+                if (data == null)
+                {
+                    return;
+                }
+                m_allAchieveData[k] = data;
+                achieved = data.ChangeAmount(amount);
             }
             
             Invoke("OnAchievementChanged", k, m_allAchieveData[k]);
