@@ -49,6 +49,7 @@ public class MonoSingleton<T> : MonoBehaviour where T : Component
 			{
 				DestroyImmediate(gameObject);
 			}
+			return;
 		}
 		else if (_instance == null)    
 		{    
@@ -60,9 +61,9 @@ public class MonoSingleton<T> : MonoBehaviour where T : Component
 
 	protected virtual void OnDestroy() 
 	{  
-		_applicationIsQuitting = true;  
 		if (_instance != null && _instance.gameObject == gameObject)   
 		{   
+			_applicationIsQuitting = true;  
 			_instance = null;  
 		} 
 	}
