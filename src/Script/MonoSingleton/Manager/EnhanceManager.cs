@@ -118,6 +118,7 @@ public class EnhanceManager : Singleton<EnhanceManager>
 			Singleton<DataManager>.Instance.Set<int>(ValueType.ChipState, 0, (int)ChipState.Unlock);
 			Singleton<TipsManager>.Instance.SetPopUpTips (MainPanel.PopUpTipsType.GetClawChip, true);
 			RefreshDropList ();
+			m_bNeedCheck = true;
 			return;
 		}
 
