@@ -79,5 +79,21 @@ namespace Tests
             host.Execute("wait 1");
             Assert.Equal((1, 1), (game, ui));
         }
+
+        [Fact]
+        public void A_looping_timer_that_removes_itself_in_its_callback_stops()
+        {
+            if (Sandbox.Enter(this)) return;
+            GameHost host = Play.Start();
+            int runs = 0, seq = 0;
+            seq = InnerTimerHelper.AddTimer(Singleton<TimerManager>.Instance, 100, -1, s =>
+            {
+                runs++;
+                InnerTimerHelper.RemoveTimer(Singleton<TimerManager>.Instance, ref seq);
+            }, this);
+
+            host.Execute("wait 1");
+            Assert.Equal(1, runs);
+        }
     }
 }

@@ -85,19 +85,23 @@ public class AsyncTaskBase : ICompareFind
 /// </summary>
 public class AsyncTaskHeap : ZenvavoHeap<AsyncTaskBase>
 {
+	private AsyncTaskBase m_executingTask;//正在执行的节点
+
 	public void Update (int curTime)
 	{
 		AsyncTaskBase item = getTop ();//容器顶部节点
 		while (item != null && item.GetExecuteFlag () <= curTime)
 		{
 			pop ();//顶部元素弹出容器
+			m_executingTask = item;
 			item.Execute ();//节点执行
 
-			if (item.IsLoop ())//节点是否循环，循环就加入容器
+			if (item.IsLoop () && m_executingTask == item)//节点是否循环且执行时未被删除，循环就加入容器
 			{
 				item.UpdateExecuteFlag ();//下一次执行的时间
 				push (item);
 			}
+			m_executingTask = null;
 
 			item = getTop();
 		}
@@ -124,11 +128,18 @@ public class AsyncTaskHeap : ZenvavoHeap<AsyncTaskBase>
 				return task;
 			}
 		}
+		if (m_executingTask != null && m_executingTask.IsSequenceMatched(sequence))
+		{
+			AsyncTaskBase task = m_executingTask;
+			m_executingTask = null;
+			return task;
+		}
 		return null;
 	}
 
 	public void Clear ()
 	{
 		_dataArray.Clear();
+		m_executingTask = null;
 	}
 }
