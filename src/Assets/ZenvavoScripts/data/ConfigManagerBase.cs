@@ -31,7 +31,7 @@ namespace RalriDor
             string[] lines = Resources.Load<TextAsset>(header.pinfoPath).text.Split('\n');
             for (int i = 1; i < lines.Length; i++)
             {
-                string line = lines[i].Trim();
+                string line = lines[i].TrimEnd('\r');
                 if (line.Length > 0)
                 {
                     data.AddRow(line.Split('\t'));
