@@ -196,7 +196,6 @@ public class MachineDataManager : Singleton<MachineDataManager>
                 {
                     return true;
                 }
-                return false;
 
             }
         return false;

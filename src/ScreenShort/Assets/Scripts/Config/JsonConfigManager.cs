@@ -219,7 +219,7 @@ public class JsonConfigManager : Singleton<JsonConfigManager> {
                     return -1;
                 }
                 else {
-                    return 1;
+                    return a.Level == b.Level ? 0 : 1;
                 }
             }
             else
@@ -309,7 +309,7 @@ public class JsonConfigManager : Singleton<JsonConfigManager> {
 				}
 			}
 		}
-		HDebug.Assert (id !=-1,"No this machine id "+id);
+		HDebug.Assert (maxLV !=-1,"No this machine id "+id);
 		return maxLV;
 	}
 

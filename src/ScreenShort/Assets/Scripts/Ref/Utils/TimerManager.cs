@@ -12,6 +12,7 @@ public class InnerTimer
 
 	private int m_currentSequence;
 	private int m_curTime;
+	private double m_dCurTime;
 	private int m_curFrame;
 
 	public InnerTimer ()
@@ -29,7 +30,8 @@ public class InnerTimer
 	{
 		m_timerTaskHeap.Update (m_curTime);
 		m_frameTaskHeap.Update (m_curFrame);
-		m_curTime += (int)(Time.deltaTime * 1000);
+		m_dCurTime += Time.deltaTime * 1000;
+		m_curTime = (int)m_dCurTime;
 		m_curFrame++;
 	}
 
@@ -44,7 +46,7 @@ public class InnerTimer
 		//时间检查
 		HDebug.Assert (time > 30,"time too short!");
 		//dic大小检查
-		HDebug.Assert (m_frameSeqDic.Count <= 20,"Dic的key过多");
+		HDebug.Assert (m_timerSeqDic.Count <= 20,"Dic的key过多");
 		//某个类的obj不能为null
 		HDebug.Assert (obj != null,"obj 不能为null");
 
