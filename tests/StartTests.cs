@@ -55,7 +55,7 @@ namespace Tests
         }
 
         [Fact]
-        public void A_save_cut_short_stops_the_boot_at_DataManager_Load()
+        public void A_save_cut_short_is_reported_and_the_game_boots_as_a_new_player()
         {
             if (Sandbox.Enter(this)) return;
             string data = Play.NewDataFolder();
@@ -64,8 +64,9 @@ namespace Tests
 
             GameHost host = Play.Start(data);
 
-            Assert.Contains("at DataManager.Load()", Play.Log.ToString());
-            Assert.StartsWith("show: no active object", host.Execute("show Banner"));
+            Assert.Contains("Read /user.json failed", Play.Log.ToString());
+            Assert.DoesNotContain("Exception", Play.Log.ToString());
+            Assert.Equal("500", host.Text("Banner/Gold/Text"));
         }
     }
 }

@@ -965,7 +965,15 @@ public class DataManager : Singleton<DataManager>//数据持久化类
                 return null;
             }
             var sw = new StreamReader(JSON_PATH + NAME);
-            JsonItem item = JsonMapper.ToObject<JsonItem>(new JsonReader(sw));
+            JsonItem item = null;
+            try
+            {
+                item = JsonMapper.ToObject<JsonItem>(new JsonReader(sw));
+            }
+            catch (Exception e)
+            {
+                HDebug.LogError("Read " + NAME + " failed: " + e.Message);
+            }
             sw.Close();
             sw.Dispose();
             return item;
