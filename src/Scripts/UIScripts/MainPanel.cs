@@ -175,13 +175,13 @@ namespace DaldeTro
                             // ReSharper disable once ConvertConditionalTernaryToNullCoalescing
                             baseAngle = m_bShakeFlag ? baseAngle : -baseAngle;
                             m_bShakeFlag = !m_bShakeFlag;
-                            float curAngle = m_eggIcon.transform.localRotation.z * Mathf.PI;
+                            float curAngle = Mathf.DeltaAngle(0f, m_eggIcon.transform.localEulerAngles.z);
                             m_fTargetAngleSpeed = (baseAngle - curAngle) / s_fInterval;
                             m_fIntervalTimer = s_fInterval;
                         }
                         else
                         {
-                            float curAngle = m_eggIcon.transform.localRotation.z * Mathf.PI;
+                            float curAngle = Mathf.DeltaAngle(0f, m_eggIcon.transform.localEulerAngles.z);
                             m_eggIcon.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, curAngle + m_fTargetAngleSpeed * realDeltaTime));
                         }
                     }
@@ -849,6 +849,8 @@ namespace DaldeTro
         {
             base.Init();
 
+            m_iMaxEarnMinutes = (ulong)(60 * CommonValues.s_iMaxEarnHours);
+            m_iTimeIntervalBaseMinutes = (int)m_iMaxEarnMinutes / 5;
             m_iCurrentMahcineID = 0;
             m_IDQueue.Clear();
             int machineKey = (int)Singleton<DataManager>.Instance.Get(ValueType.CurMachineKey);
@@ -943,9 +945,6 @@ namespace DaldeTro
 
             m_iFrameCount = 0;
             m_bNeedCheckDoubleEarn = true;
-
-            m_iMaxEarnMinutes = (ulong)(60 * CommonValues.s_iMaxEarnHours);
-            m_iTimeIntervalBaseMinutes = (int)m_iMaxEarnMinutes / 5;
         }
 
         public override void OnPanelShow()
@@ -1063,12 +1062,12 @@ namespace DaldeTro
             RefreshAdsGetRare();
 
             int level = (int)Singleton<DataManager>.Instance.Get(ValueType.Level);
-            m_iCurrentLevel = level;
             if (level == 0)  //第一次登陆AI会传来0,需要转变为1
             {
                 Singleton<DataManager>.Instance.AddValue(ValueType.Level, 1);
                 level = 1;
             }
+            m_iCurrentLevel = level;
 
             if (level - 1 == 0)
             {

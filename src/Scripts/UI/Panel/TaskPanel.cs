@@ -198,12 +198,12 @@ namespace DaldeTro {
                         float fAngle = Random.Range(0, 60);
                         fAngle = m_bShakeFlag ? fAngle : -fAngle;
                         m_bShakeFlag = !m_bShakeFlag;
-                        float fNowAngle = m_rewardIcon.transform.localRotation.z * Mathf.PI;
+                        float fNowAngle = Mathf.DeltaAngle(0f, m_rewardIcon.transform.localEulerAngles.z);
                         m_fTargetAngleSpeed = (fAngle - fNowAngle) / s_fInterval;
                         m_fIntervalTimer = s_fInterval;
                     }
                     else {
-                        float fNowAngle = m_rewardIcon.transform.localRotation.z * Mathf.PI;
+                        float fNowAngle = Mathf.DeltaAngle(0f, m_rewardIcon.transform.localEulerAngles.z);
                         m_rewardIcon.transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, fNowAngle + m_fTargetAngleSpeed * delta));
                     }
                 }

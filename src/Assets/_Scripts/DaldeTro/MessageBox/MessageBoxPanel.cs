@@ -37,8 +37,8 @@ namespace DaldeTro {
             if (m_Confirm != null)
             {
                 m_Confirm();
-                Singleton<UIControlManager>.Instance.RollBack(this);
             }
+            Singleton<UIControlManager>.Instance.RollBack(this);
         }
 
         public void CancelClick()
@@ -46,8 +46,8 @@ namespace DaldeTro {
             if (m_Cancel != null)
             {
                 m_Cancel();
-                Singleton<UIControlManager>.Instance.RollBack(this);
             }
+            Singleton<UIControlManager>.Instance.RollBack(this);
         }
     }
 }

@@ -411,13 +411,13 @@ namespace DaldeTro
                         angle = m_bShakeFlag ? angle : -angle;
                         m_bShakeFlag = !m_bShakeFlag;
 
-                        float nowAngle = m_hatchEgg.transform.localRotation.z * Mathf.PI;
+                        float nowAngle = Mathf.DeltaAngle(0f, m_hatchEgg.transform.localEulerAngles.z);
                         m_fTargetAngleSpeed = (angle - nowAngle) / s_fInterval;
                         m_fIntervalTimer = s_fInterval;
                     }
                     else
                     {
-                        float nowAngle = m_hatchEgg.transform.localRotation.z * Mathf.PI;
+                        float nowAngle = Mathf.DeltaAngle(0f, m_hatchEgg.transform.localEulerAngles.z);
                         m_hatchEgg.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, nowAngle + m_fTargetAngleSpeed * deltaTime));
                     }
                     break;
