@@ -20,7 +20,7 @@ namespace Tests
             Assert.InRange(BigValue.EnhancePow(1.5f, 1000).m_innerValue, 1.2e176, 1.3e176);
         }
 
-        [Theory]
+        [Theory(Timeout = 5000)]
         [InlineData(0.00001, "0")]
         [InlineData(0.25, "0.2")]
         [InlineData(999.9, "999")]
@@ -30,11 +30,9 @@ namespace Tests
         [InlineData(4e12, "4.0T")]
         [InlineData(5e15, "5.0aa")]
         [InlineData(double.PositiveInfinity, "179.7dt")]
-        public void ToIntString_shortens_by_thousands(double value, string shown)
+        public async Task ToIntString_shortens_by_thousands(double value, string shown)
         {
-            Task<string> text = Task.Run(() => new BigValue(value).ToIntString());
-            Assert.True(text.Wait(5000), "ToIntString did not return");
-            Assert.Equal(shown, text.Result);
+            Assert.Equal(shown, await Task.Run(() => new BigValue(value).ToIntString()));
         }
     }
 }
