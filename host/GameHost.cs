@@ -112,7 +112,7 @@ namespace Host
             switch (args[0])
             {
                 case "wait":
-                    if (!float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float seconds))
+                    if (!float.TryParse(rest, System.Globalization.CultureInfo.InvariantCulture, out float seconds))
                     {
                         return "wait: <seconds>\n";
                     }
@@ -186,8 +186,8 @@ namespace Host
         string Mouse(string rest)
         {
             string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (p.Length < 3 || !float.TryParse(p[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float x)
-                || !float.TryParse(p[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float y))
+            if (p.Length < 3 || !float.TryParse(p[1], System.Globalization.CultureInfo.InvariantCulture, out float x)
+                || !float.TryParse(p[2], System.Globalization.CultureInfo.InvariantCulture, out float y))
             {
                 return "mouse: down, move or up <x> <y>\n";
             }
