@@ -10,7 +10,7 @@ namespace Tests
         public void Arithmetic_and_comparisons_work_on_the_inner_double()
         {
             BigValue gold = 500;
-            gold -= (BigValue)250;
+            gold -= 250;
             gold *= 4;
             Assert.True(gold == 1000);
             Assert.True(gold / 8 > 124 && gold / 8 < 126);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Save file, config tables and timers: what every job rests on.
+    // Save file, config tables and timers: what the rest of the game rests on.
     public class DataTests
     {
         static readonly DateTime s_eggTime = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);

@@ -90,12 +90,12 @@ namespace Tests
             host.Execute("click BuyBtn");
             Assert.Equal("当前娃娃机只能出战5个勾爪，可以通过合成提升勾爪的威力", host.Text(Guide));
             // the highlight is on the new claw, tray slot 5 at screen (187, 207)
-            Assert.InRange(187f / 720, Mask("_MinX"), Mask("_MaxX"));
-            Assert.InRange(207f / 1280, Mask("_MinY"), Mask("_MaxY"));
+            Assert.InRange(187f / Screen.width, Mask("_MinX"), Mask("_MaxX"));
+            Assert.InRange(207f / Screen.height, Mask("_MinY"), Mask("_MaxY"));
             Drag(host, 187, 207, 194, 276);
             host.Execute("wait 0.5");
             Assert.False(host.Shown("GlobalGuide"));
-            Assert.Equal(1, (int)Singleton<DataManager>.Instance.Get(ValueType.GuideFlag));
+            Assert.Equal((int)GuideType.BasicGuide, (int)Singleton<DataManager>.Instance.Get(ValueType.GuideFlag));
             host.Execute("quit");
 
             Assert.StartsWith("show: no active object", (string)Sandbox.Run(typeof(GuideTests), nameof(Show), data, "GlobalGuide"));

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Issue 9, first half: the menu, machines, settings, shop and energy.
+    // The menu, machines, settings, shop and energy.
     public class MenuTests
     {
         static int MachineLV(int id)

@@ -39,7 +39,7 @@ namespace Tests
         {
             GameHost host = Start(data);
             Singleton<PlayerGuide>.Instance.FinishGuide((GuideType)finished);
-            Singleton<DataManager>.Instance.SetValue(global::ValueType.Level, level);
+            Singleton<DataManager>.Instance.SetValue(ValueType.Level, level);
             host.Execute("quit");
         }
 

@@ -121,7 +121,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CriticalAwardBtn_doubles_the_rounds_gold_after_the_ad()
+        public void CriticalAwardBtn_triples_the_rounds_gold_after_the_ad()
         {
             if (Sandbox.Enter(this)) return;
             GameHost host = Play.PastTutorial();

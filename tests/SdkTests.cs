@@ -33,8 +33,8 @@ namespace Tests
             }
             Assert.Equal(config.DollsDic.Values.Sum(list => list.Count), data.dollkeylist.Count);
             int chips = config.m_clawsChipLVLastID[config.ClawsDic.Count - 1] + 1;
-            Assert.All(Enumerable.Range(0, chips), i => Assert.Equal(2, data.Get<int>(ValueType.ChipState, i)));
-            Assert.Equal(31, Singleton<RalriDor.PlayerGuide>.Instance.GetFlag());
+            Assert.All(Enumerable.Range(0, chips), i => Assert.Equal((int)ChipState.Unlock, data.Get<int>(ValueType.ChipState, i)));
+            Assert.Equal((int)Play.AllGuides, Singleton<RalriDor.PlayerGuide>.Instance.GetFlag());
             Assert.Equal("10.0M 100.0K 80", host.Text("Banner/Gold/Text") + " " + host.Text("Banner/Diamond/Text") + " " + host.Text("Banner/Energy/Text"));
         }
 

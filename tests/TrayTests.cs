@@ -3,11 +3,10 @@ using System.Linq;
 using Host;
 using RalriDor;
 using Xunit;
-using GameValue = global::ValueType;
 
 namespace Tests
 {
-    // The claw tray: buy, merge and swap, unlock reward, sell, enhance, try the top claw (jobs.md J6-J11).
+    // The claw tray: buy, merge and swap, unlock reward, sell, enhance, try the top claw.
     public class TrayTests
     {
         const string SellBin = "630 240";
@@ -21,9 +20,9 @@ namespace Tests
         // Screen pixel of tray slot i (0-4 row 1, 5-9 row 2).
         static string At(int slot)
         {
-            int col = slot % 5;
-            float x = slot < 5 ? -1.66f + 0.7f * col : -1.73f + 0.73f * col;
-            float y = slot < 5 ? -3.64f : -4.33f;
+            int col = slot % ItemsManager.RowItemCount;
+            float x = slot < ItemsManager.RowItemCount ? ItemsManager.Item1OrigineX + ItemsManager.Item1OffsetX * col : ItemsManager.Item2OrigineX + ItemsManager.Item2OffsetX * col;
+            float y = slot < ItemsManager.RowItemCount ? ItemsManager.Item1OrigineY : ItemsManager.Item2OrigineY;
             return Math.Round(x * 100 + 360) + " " + Math.Round(y * 100 + 640);
         }
 
@@ -46,7 +45,7 @@ namespace Tests
         static string Tray()
         {
             var items = Singleton<ItemsManager>.Instance.GetAllItem();
-            return string.Join(" ", Enumerable.Range(0, 10).Select(i => items.First(x => x.GetIndex() == i).GetLevel()));
+            return string.Join(" ", Enumerable.Range(0, ItemsManager.ItemCount).Select(i => items.First(x => x.GetIndex() == i).GetLevel()));
         }
 
         // Levels of the claws in the machine, highest first.
@@ -173,7 +172,6 @@ namespace Tests
             host.Execute("wait 1");
             BigValue before = Gold();
 
-
             Drag(host, At(2), SellBin);
             // a tap elsewhere before Confirm (on a phone, the tap on Confirm itself) is another mouse-up
             host.Execute("mouse down 360 640");
@@ -214,7 +212,7 @@ namespace Tests
             Assert.Equal("2/2", host.Text("EnhanceSelect/Brand/Brand1/Text"));
             host.Execute("click Claw1");
             host.Execute("click Enhance/EnhanceBtn");
-            Assert.Equal(1, (int)Singleton<DataManager>.Instance.Get(GameValue.ClawsEnhanceLV));
+            Assert.Equal(1, (int)Singleton<DataManager>.Instance.Get(ValueType.ClawsEnhanceLV));
 
             host.Execute("click Enhance/CloseBtn");
             host.Execute("click EnhanceSelect/Close");
@@ -240,7 +238,7 @@ namespace Tests
             host.Execute("click Enhance/EnhanceBtn");
 
             Assert.Equal("拼图不足", host.Text("MessageTip/Text"));
-            Assert.Equal(0, (int)Singleton<DataManager>.Instance.Get(GameValue.ClawsEnhanceLV));
+            Assert.Equal(0, (int)Singleton<DataManager>.Instance.Get(ValueType.ClawsEnhanceLV));
         }
 
         [Fact]
@@ -287,7 +285,7 @@ namespace Tests
             host.Execute("click EnhanceSelect/Close");
             host.Execute("click StartBtn");
             host.Execute("wait 1.5");
-            Assert.Equal(2, (int)Singleton<DataManager>.Instance.Get(GameValue.AdsTryClaw));
+            Assert.Equal(2, (int)Singleton<DataManager>.Instance.Get(ValueType.AdsTryClaw));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace UnityEngine
     // the steps (frameCount * DeltaTime).
     public static class Time
     {
-        internal static float s_DeltaTime = 1f / 30f;
+        internal static float s_DeltaTime = EngineLoop.DeltaTime;
         internal static float s_Time;
         internal static int s_FrameCount;
         static double s_GameTime;
