@@ -84,7 +84,7 @@ namespace SyviBex
             }
         }
 
-        class SyviBexHeap : ZenvavoHeap<SoundAudioSource>
+        class SyviBexHeap : BinaryHeap<SoundAudioSource>
         {
             public SyviBexHeap() : base() { }
             public SyviBexHeap(SoundAudioSource[] a) : base(a) { }

@@ -1,5 +1,5 @@
 /// <summary>
-/// ZenvavoHeap的元素：排序与查找
+/// BinaryHeap的元素：排序与查找
 /// </summary>
 public interface ICompareFind
 {

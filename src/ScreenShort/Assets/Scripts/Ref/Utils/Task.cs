@@ -83,7 +83,7 @@ public class AsyncTaskBase : ICompareFind
 /// <summary>
 /// 异步任务heap。
 /// </summary>
-public class AsyncTaskHeap : ZenvavoHeap<AsyncTaskBase>
+public class AsyncTaskHeap : BinaryHeap<AsyncTaskBase>
 {
 	private AsyncTaskBase m_executingTask;//正在执行的节点
 

@@ -1,15 +1,15 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class ZenvavoHeap<T> where T : ICompareFind
+public class BinaryHeap<T> where T : ICompareFind
 {
 	protected List<T> _dataArray = new List<T>();
 
-	public ZenvavoHeap()
+	public BinaryHeap()
 	{
 	}
 
-	public ZenvavoHeap(T[] a)
+	public BinaryHeap(T[] a)
 	{
 		if (a.Length > 0)
 		{
@@ -43,7 +43,7 @@ public class ZenvavoHeap<T> where T : ICompareFind
 		}
 		else
 		{
-			HDebug.LogError("ZenvavoHeap: 重复清空Heap.");
+			HDebug.LogError("BinaryHeap: 重复清空Heap.");
 		}
 	}
 
@@ -73,7 +73,7 @@ public class ZenvavoHeap<T> where T : ICompareFind
 		}
 		else
 		{
-			HDebug.LogError("ZenvavoHeap: 删除不存在的item.");
+			HDebug.LogError("BinaryHeap: 删除不存在的item.");
 		}
 		return flag;
 	}
