@@ -84,10 +84,10 @@ namespace SyviBex
             }
         }
 
-        class SyviBexHeap : BinaryHeap<SoundAudioSource>
+        class SoundAudioSourceHeap : BinaryHeap<SoundAudioSource>
         {
-            public SyviBexHeap() : base() { }
-            public SyviBexHeap(SoundAudioSource[] a) : base(a) { }
+            public SoundAudioSourceHeap() : base() { }
+            public SoundAudioSourceHeap(SoundAudioSource[] a) : base(a) { }
 
             public override void print()
             {
@@ -97,8 +97,8 @@ namespace SyviBex
                     str += string.Format("{0}: {1}, endTime:{2};\n", i, _dataArray[i].clipName, _dataArray[i].endTime);
                 }
 
-                SoundAudioSource gg = getTop();
-                HDebug.LogError(string.Format("Now Time is {0}\nTop:{1},endTime:{2},isPlaying:{3}\n", Time.realtimeSinceStartup, gg.clipName, gg.endTime, gg.isPlaying ? "true\n" : "false\n") + str, true);
+                SoundAudioSource top = getTop();
+                HDebug.LogError(string.Format("Now Time is {0}\nTop:{1},endTime:{2},isPlaying:{3}\n", Time.realtimeSinceStartup, top.clipName, top.endTime, top.isPlaying ? "true\n" : "false\n") + str, true);
             }
 
             public void SetVolume(float volume)
@@ -184,7 +184,7 @@ namespace SyviBex
         Tweener m_musicTweener;
         private AudioSource m_musicSource;
         private List<SoundAudioSource> m_unusedAudioSource = new List<SoundAudioSource>();
-        private SyviBexHeap m_usingAudioSource = new SyviBexHeap();
+        private SoundAudioSourceHeap m_usingAudioSource = new SoundAudioSourceHeap();
         private Dictionary<SoundType, int> m_AudioSourceTypeCount = new Dictionary<SoundType, int>();
 
         private LoopAudioSource[] m_loopSoundChannel = new LoopAudioSource[s_iMaxLoopSoundsCount];
@@ -223,7 +223,7 @@ namespace SyviBex
             {
                 get
                 {
-                    return (SoundType)m_eSoundType;
+                    return m_eSoundType;
                 }
             }
 
