@@ -603,17 +603,17 @@ public class DollManager : MonoSingleton<DollManager> {
         }
         m_iCurPieceNum = piecenum;
         int eggnum = 0;
-        if (level > 3 && DataManager.Instance.Get(ValueType.HasEgg) == (Value)0 && DataManager.Instance.Get(ValueType.LastEggNum) > (Value)0)
+        if (level > 3 && DataManager.Instance.Get(ValueType.HasEgg) == 0 && DataManager.Instance.Get(ValueType.LastEggNum) > 0)
             eggnum = 1;
         int goldNum = item.moneyitemnum > 0 ? UnityEngine.Random.Range(1, item.moneyitemnum * 2) : 0;
         int bombNum = item.itemnum1 > 0 ? UnityEngine.Random.Range(1, item.itemnum1 * 2) : 0;
-        int insectNum = item.itemnum2 > 0 ? UnityEngine.Random.Range(1, item.itemnum2 * 2) : 0;
-        int doublepieceNum = item.itemnum3 > 0 ? UnityEngine.Random.Range(1, item.itemnum3 * 2) : 0;
-        int crashNum = item.itemnum4 > 0 ? UnityEngine.Random.Range(1, item.itemnum4 * 2) : 0;
-        int shrinkNum = item.itemnum5 > 0 ? UnityEngine.Random.Range(1, item.itemnum5 * 2) : 0;
+        int frozenHandNum = item.itemnum2 > 0 ? UnityEngine.Random.Range(1, item.itemnum2 * 2) : 0;
+        int speedDownNum = item.itemnum3 > 0 ? UnityEngine.Random.Range(1, item.itemnum3 * 2) : 0;
+        int shrinkNum = item.itemnum4 > 0 ? UnityEngine.Random.Range(1, item.itemnum4 * 2) : 0;
+        int enlargeNum = item.itemnum5 > 0 ? UnityEngine.Random.Range(1, item.itemnum5 * 2) : 0;
         int handupNum = item.itemnum6 > 0 ? UnityEngine.Random.Range(1, item.itemnum6 * 2) : 0;
         int handdownNum = item.itemnum7 > 0 ? UnityEngine.Random.Range(1, item.itemnum7 * 2) : 0;
-        int specdollnum = rarenum + eggnum + piecenum + goldNum + bombNum + insectNum + doublepieceNum + crashNum + shrinkNum + handupNum + handdownNum;
+        int specdollnum = rarenum + eggnum + piecenum + goldNum + bombNum + frozenHandNum + speedDownNum + shrinkNum + enlargeNum + handupNum + handdownNum;
 
         m_curdollGold = totalgold / (m_iWaveTotalNum - specdollnum + rarenum);
 
@@ -678,36 +678,36 @@ public class DollManager : MonoSingleton<DollManager> {
                 bombNum--;
             }
         }
-        while (insectNum > 0) {
+        while (frozenHandNum > 0) {
             int r = UnityEngine.Random.Range(0, doll.Count);
             if (!Specdolls.ContainsKey(doll[r])) {
                 Specdolls[doll[r]] = DollType.FrozenHandItem;
                 doll.RemoveAt(r);
-                insectNum--;
+                frozenHandNum--;
             }
         }
-        while (doublepieceNum > 0) {
+        while (speedDownNum > 0) {
             int r = UnityEngine.Random.Range(0, doll.Count);
             if (!Specdolls.ContainsKey(doll[r])) {
                 Specdolls[doll[r]] = DollType.DollSpeedDownItem;
                 doll.RemoveAt(r);
-                doublepieceNum--;
-            }
-        }
-        while (crashNum > 0) {
-            int r = UnityEngine.Random.Range(0, doll.Count);
-            if (!Specdolls.ContainsKey(doll[r])) {
-                Specdolls[doll[r]] = DollType.ShrinkItem;
-                doll.RemoveAt(r);
-                crashNum--;
+                speedDownNum--;
             }
         }
         while (shrinkNum > 0) {
             int r = UnityEngine.Random.Range(0, doll.Count);
             if (!Specdolls.ContainsKey(doll[r])) {
-                Specdolls[doll[r]] = DollType.EnlargeItem;
+                Specdolls[doll[r]] = DollType.ShrinkItem;
                 doll.RemoveAt(r);
                 shrinkNum--;
+            }
+        }
+        while (enlargeNum > 0) {
+            int r = UnityEngine.Random.Range(0, doll.Count);
+            if (!Specdolls.ContainsKey(doll[r])) {
+                Specdolls[doll[r]] = DollType.EnlargeItem;
+                doll.RemoveAt(r);
+                enlargeNum--;
             }
         }
         while (handupNum > 0) {
@@ -998,13 +998,13 @@ public class DollManager : MonoSingleton<DollManager> {
         m_iCurPieceNum = piecenum;
         int goldNum = item.moneyitemnum > 0 ? UnityEngine.Random.Range(1, item.moneyitemnum * 2) : 0;
         int bombNum = item.itemnum1 > 0 ? UnityEngine.Random.Range(1, item.itemnum1 * 2) : 0;
-        int insectNum = item.itemnum2 > 0 ? UnityEngine.Random.Range(1, item.itemnum2 * 2) : 0;
-        int doublepieceNum = item.itemnum3 > 0 ? UnityEngine.Random.Range(1, item.itemnum3 * 2) : 0;
-        int crashNum = item.itemnum4 > 0 ? UnityEngine.Random.Range(1, item.itemnum4 * 2) : 0;
-        int shrinkNum = item.itemnum5 > 0 ? UnityEngine.Random.Range(1, item.itemnum5 * 2) : 0;
+        int frozenHandNum = item.itemnum2 > 0 ? UnityEngine.Random.Range(1, item.itemnum2 * 2) : 0;
+        int speedDownNum = item.itemnum3 > 0 ? UnityEngine.Random.Range(1, item.itemnum3 * 2) : 0;
+        int shrinkNum = item.itemnum4 > 0 ? UnityEngine.Random.Range(1, item.itemnum4 * 2) : 0;
+        int enlargeNum = item.itemnum5 > 0 ? UnityEngine.Random.Range(1, item.itemnum5 * 2) : 0;
         int handupNum = item.itemnum6 > 0 ? UnityEngine.Random.Range(1, item.itemnum6 * 2) : 0;
         int handdownNum = item.itemnum7 > 0 ? UnityEngine.Random.Range(1, item.itemnum7 * 2) : 0;
-        int specdollnum = rarenum + piecenum + goldNum + bombNum + insectNum + doublepieceNum + crashNum + shrinkNum + handupNum + handdownNum;
+        int specdollnum = rarenum + piecenum + goldNum + bombNum + frozenHandNum + speedDownNum + shrinkNum + enlargeNum + handupNum + handdownNum;
 
         m_curdollGold = totalgold / (m_iWaveTotalNum - specdollnum + rarenum);
 
@@ -1058,36 +1058,36 @@ public class DollManager : MonoSingleton<DollManager> {
                 bombNum--;
             }
         }
-        while (insectNum > 0) {
+        while (frozenHandNum > 0) {
             int r = UnityEngine.Random.Range(0, doll.Count);
             if (!Specdolls.ContainsKey(doll[r])) {
                 Specdolls[doll[r]] = DollType.FrozenHandItem;
                 doll.RemoveAt(r);
-                insectNum--;
+                frozenHandNum--;
             }
         }
-        while (doublepieceNum > 0) {
+        while (speedDownNum > 0) {
             int r = UnityEngine.Random.Range(0, doll.Count);
             if (!Specdolls.ContainsKey(doll[r])) {
                 Specdolls[doll[r]] = DollType.DollSpeedDownItem;
                 doll.RemoveAt(r);
-                doublepieceNum--;
-            }
-        }
-        while (crashNum > 0) {
-            int r = UnityEngine.Random.Range(0, doll.Count);
-            if (!Specdolls.ContainsKey(doll[r])) {
-                Specdolls[doll[r]] = DollType.ShrinkItem;
-                doll.RemoveAt(r);
-                crashNum--;
+                speedDownNum--;
             }
         }
         while (shrinkNum > 0) {
             int r = UnityEngine.Random.Range(0, doll.Count);
             if (!Specdolls.ContainsKey(doll[r])) {
-                Specdolls[doll[r]] = DollType.EnlargeItem;
+                Specdolls[doll[r]] = DollType.ShrinkItem;
                 doll.RemoveAt(r);
                 shrinkNum--;
+            }
+        }
+        while (enlargeNum > 0) {
+            int r = UnityEngine.Random.Range(0, doll.Count);
+            if (!Specdolls.ContainsKey(doll[r])) {
+                Specdolls[doll[r]] = DollType.EnlargeItem;
+                doll.RemoveAt(r);
+                enlargeNum--;
             }
         }
         while (handupNum > 0) {
@@ -1177,8 +1177,8 @@ public class DollManager : MonoSingleton<DollManager> {
     }
     private void CreateGuideRareDolls(List<BigValue> dolls, bool isRare) {
         int count = dolls.Count;
-        int index = RandomDolls();
-        int key = DataManager.Instance.GetDollsSkinKey(index);
+        int dollNum = RandomDolls();
+        int key = DataManager.Instance.GetDollsSkinKey(dollNum);
         GameObject obj = null;
         Doll doll = null;
         DollType type = DollType.Normal;
@@ -1197,8 +1197,7 @@ public class DollManager : MonoSingleton<DollManager> {
         }
         float y = m_buttomBoard.transform.position.y + 0.2f;
         obj.transform.SetParent(m_parent);
-        int held = m_Hands.Count;
-        obj.transform.position = new Vector3(m_Hands[held - 1].transform.position.x, y, 0f);//抓手的位置
+        obj.transform.position = new Vector3(m_Hands[m_Hands.Count - 1].transform.position.x, y, 0f);//抓手的位置
         float angle = UnityEngine.Random.Range(-180f, 180f);
         obj.transform.localRotation = Quaternion.Euler(0, 0, angle);
         doll.DollInit(dolls[0], key, type, GetDollIndex());
