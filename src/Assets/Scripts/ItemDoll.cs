@@ -19,8 +19,7 @@ public class ItemDoll : Doll
         {
             rens[i].sortingOrder = (5 + i);
         }
-        bool b = CommonMethod.IsDeBuffDoll(type);
-        if (b)
+        if (CommonMethod.IsDeBuffDoll(type))
         {
             m_baseTime = 8;
             if (Singleton<EnhanceManager>.Instance.GetEnhanceSkill(EnhanceSkillType.DeBuffDollLastTime) > 0)
@@ -53,7 +52,7 @@ public class ItemDoll : Doll
     /// <returns></returns>
     public override bool ReduceHp(BigValue value)
     {
-        m_fHp = (BigValue)0;
+        m_fHp = 0;
         return false;
     }
 

@@ -13,7 +13,7 @@ public class Doll : MonoBehaviour
     protected Animator m_animator;
     protected Renderer m_render;
     protected int m_iID;
-    protected BigValue m_fHp = (BigValue)0;
+    protected BigValue m_fHp = 0;
     protected int m_iKey = 1;
 
     public virtual void DollInit(BigValue hp, int key, DollType type, int index)
@@ -161,7 +161,7 @@ public class Doll : MonoBehaviour
             m_text.text = m_fHp.ToIntString();
             return true;
         }
-        m_fHp = (BigValue)0;
+        m_fHp = 0;
         m_text.transform.gameObject.SetActive(false);
         return false;
     }
@@ -202,8 +202,8 @@ public class Doll : MonoBehaviour
     private void ChangeStateAnimation(DollState state)
     {
 
-        bool shrink = Singleton<BuffManager>.Instance.HasBuff(BuffType.HandAttackDown);
-        if (shrink)
+        bool attackDown = Singleton<BuffManager>.Instance.HasBuff(BuffType.HandAttackDown);
+        if (attackDown)
         {
             PlayAnimation("Vibration", true);
             return;
