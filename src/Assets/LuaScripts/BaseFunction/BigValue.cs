@@ -87,35 +87,35 @@ public struct BigValue : IEquatable<BigValue>
 
     public static BigValue operator -(BigValue a)
     {
-        BigValue bigValue = (BigValue) 0;
+        BigValue bigValue = 0;
         bigValue.m_innerValue = -a.m_innerValue;
         return bigValue;
     }
 
     public static BigValue operator +(BigValue a, BigValue b)
     {
-        BigValue bigValue = (BigValue) 0;
+        BigValue bigValue = 0;
         bigValue.m_innerValue = a.m_innerValue + b.m_innerValue;
         return bigValue;
     }
 
     public static BigValue operator -(BigValue a, BigValue b)
     {
-        BigValue bigValue = (BigValue) 0;
+        BigValue bigValue = 0;
         bigValue.m_innerValue = a.m_innerValue - b.m_innerValue;
         return bigValue;
     }
 
     public static BigValue operator *(BigValue a, BigValue b)
     {
-        BigValue bigValue = (BigValue) 0;
+        BigValue bigValue = 0;
         bigValue.m_innerValue = a.m_innerValue * b.m_innerValue;
         return bigValue;
     }
 
     public static BigValue operator /(BigValue a, BigValue b)
     {
-        BigValue bigValue = (BigValue) 0;
+        BigValue bigValue = 0;
         bigValue.m_innerValue = a.m_innerValue / b.m_innerValue;
         return bigValue;
     }
@@ -144,16 +144,16 @@ public struct BigValue : IEquatable<BigValue>
 
     public static BigValue EnhancePow(float n, int p)
     {
-        BigValue bigValue = (BigValue) 1;
+        BigValue bigValue = 1;
         while (p > 0)
         {
             if (p < m_iMaxPLimit)
             {
-                bigValue *= (BigValue) Math.Pow(n, p);
+                bigValue *= Math.Pow(n, p);
             }
             else
             {
-                bigValue *= (BigValue) Math.Pow(n, m_iMaxPLimit);
+                bigValue *= Math.Pow(n, m_iMaxPLimit);
             }
             p -= m_iMaxPLimit;
         }

@@ -187,7 +187,7 @@ public class Hand : MonoBehaviour{
                 DropDoll();
                 SetState(HandState.MoveBack);
             }
-            BigValue reduce = m_fMax * (BigValue)toheight;//这一次移动扣的血量
+            BigValue reduce = m_fMax * toheight;//这一次移动扣的血量
             for (int i = m_catchedList.Count - 1; i >= 0; i--)
             {
                 Doll otherDoll = m_catchedList[i].gameObject.GetComponent<Doll>();
@@ -549,7 +549,7 @@ public class Hand : MonoBehaviour{
                     GameObject ob = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>("Bomb"));
                     ob.transform.position = doll.transform.position;
                     Bomb bomb = ob.GetComponent<Bomb>();
-                    bomb.Init((m_fOrigineAttack) * (BigValue)0.3f);
+                    bomb.Init(m_fOrigineAttack * 0.3f);
                 }
             }
         }
