@@ -30,7 +30,7 @@ public class EnhanceManager : Singleton<EnhanceManager>
 		m_iMaxClawLV = Singleton<JsonConfigManager>.Instance.ClawsDic.Count;
 
 		//最后一级需要的芯片数
-		m_iTotalChipNum = Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID [(int)m_iMaxClawLV-1]+1;
+		m_iTotalChipNum = Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID [m_iMaxClawLV-1]+1;
 
 		//当前碎片等级，取第一个未解锁芯片所在的等级
 		for (int i = 0; i < m_iTotalChipNum; i++) {
@@ -75,7 +75,7 @@ public class EnhanceManager : Singleton<EnhanceManager>
 	{
 		int level = 0;
 		for (int i = 1; i < m_iMaxClawLV; i++) {
-			if ((int)Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[i-1] < chipID && chipID <= (int)Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[i]) {
+			if (Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[i-1] < chipID && chipID <= Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[i]) {
 				level = i;
 				break;
 			}
@@ -90,7 +90,7 @@ public class EnhanceManager : Singleton<EnhanceManager>
 			return 0;
 		}
 
-		int firstID = (int)Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[m_iChipLV - 1]+1; //碎片ID从0开始
+		int firstID = Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[m_iChipLV - 1]+1; //碎片ID从0开始
 		int endID = Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[m_iChipLV];
 		int lackofNum = 0;
 		for (int i = firstID; i <= endID; i++) {
@@ -179,7 +179,7 @@ public class EnhanceManager : Singleton<EnhanceManager>
 		m_chipDropList.Clear ();
 		if (GetLackOfChipNum () > 0) 
 		{
-			int firstID = (int)Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[m_iChipLV - 1]+1; //碎片ID从0开始
+			int firstID = Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[m_iChipLV - 1]+1; //碎片ID从0开始
 			int endID = Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[m_iChipLV];
 			for (int i = firstID; i <= endID; i++) {
 				if (Singleton<DataManager>.Instance.Get<int>(ValueType.ChipState, i) == (int)ChipState.Locked) {
@@ -234,7 +234,7 @@ public class EnhanceManager : Singleton<EnhanceManager>
 			m_bChipEnough = false;
 		} else {
 			
-			int firstID = (int)Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[level]+1; //碎片ID从0开始
+			int firstID = Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[level]+1; //碎片ID从0开始
 			int endID = Singleton<JsonConfigManager>.Instance.m_clawsChipLVLastID[level + 1];
 
 			m_bChipEnough = true;

@@ -145,10 +145,10 @@ public class JsonConfigManager : Singleton<JsonConfigManager> {
 	}
 
 	void initClawsEnhanceConfig(){
-		var KeepCfg = readStaticConfig<ClawsEnhanceConfig> (CALWSENHANCE_CFG);
-		int length = KeepCfg.clawsEnhanceList.Length;
+		var config = readStaticConfig<ClawsEnhanceConfig> (CALWSENHANCE_CFG);
+		int length = config.clawsEnhanceList.Length;
 		for (int i = 0; i < length; ++i) {
-			ClawsEnhanceItem enhance = KeepCfg.clawsEnhanceList[i];
+			ClawsEnhanceItem enhance = config.clawsEnhanceList[i];
 
 			ClawsDic[enhance.enhanceLV] = enhance;
 
@@ -161,10 +161,10 @@ public class JsonConfigManager : Singleton<JsonConfigManager> {
 	}
 
 	void initMachineConfig(){
-		var KeepCfg = readStaticConfig<MachineConfig> (MACHINE_CFG);
-		int length = KeepCfg.machinelist.Length;
+		var config = readStaticConfig<MachineConfig> (MACHINE_CFG);
+		int length = config.machinelist.Length;
 		for (int i = 0; i < length; ++i) {
-			MachineItem machine = KeepCfg.machinelist[i];
+			MachineItem machine = config.machinelist[i];
 			MachineDic[machine.Key] = machine;
             if (!m_machineIDList.Contains(machine.MachineID)) {
                 m_machineIDList.Add(machine.MachineID);
@@ -174,31 +174,31 @@ public class JsonConfigManager : Singleton<JsonConfigManager> {
 
     void initMachineSkinConfig()
     {
-        var KeepCfg = readStaticConfig<MachineSkinConfig>(MACHINESKIN_CFG);
-        int length = KeepCfg.machineskinlist.Length;
+        var config = readStaticConfig<MachineSkinConfig>(MACHINESKIN_CFG);
+        int length = config.machineskinlist.Length;
         for (int i = 0; i < length; ++i)
         {
-            MachineSkinItem machine = KeepCfg.machineskinlist[i];
+            MachineSkinItem machine = config.machineskinlist[i];
             MachineSkinDic[machine.MachineID] = machine;
         }
     }
 
     void initDollsNameConfig()
 	{
-		var KeepCfg = readStaticConfig<DollsNameConfig> (DOLLNAME_CFG);
-		int length = KeepCfg.dollsNamelist.Length;
+		var config = readStaticConfig<DollsNameConfig> (DOLLNAME_CFG);
+		int length = config.dollsNamelist.Length;
 		for (int i = 0; i < length; ++i) {
-			DollsNameItem dollName = KeepCfg.dollsNamelist[i];
+			DollsNameItem dollName = config.dollsNamelist[i];
 			DollsNameDic[dollName.dollNum] = dollName;
 		}
 	}
 
 	void initHandConfig()
 	{
-		var KeepCfg = readStaticConfig<HandConfig> (HAND_CFG);
-		int length = KeepCfg.handlist.Length;
+		var config = readStaticConfig<HandConfig> (HAND_CFG);
+		int length = config.handlist.Length;
 		for (int i = 0; i < length; ++i) {
-			HandItem hand = KeepCfg.handlist[i];
+			HandItem hand = config.handlist[i];
 			HandDic[hand.Level] = hand;
 		}
 	}
@@ -317,7 +317,6 @@ public class JsonConfigManager : Singleton<JsonConfigManager> {
 	{
 		Debug.Log ("Load: "+name);
 		TextAsset cfgdata = Resources.Load<TextAsset> (name);
-		var config = JsonMapper.ToObject<T> (System.Text.Encoding.UTF8.GetString (cfgdata.bytes));
-		return config;
+		return JsonMapper.ToObject<T> (System.Text.Encoding.UTF8.GetString (cfgdata.bytes));
 	}
 }
