@@ -927,7 +927,7 @@ public class DataManager : Singleton<DataManager>//数据持久化类
         public static bool m_bCanSave = true;
 
         /*用于保存用户数据*/
-        public static void Write(JsonItem str)
+        public static void Write(JsonItem item)
         {
             if (!m_bCanSave)
             {
@@ -947,7 +947,7 @@ public class DataManager : Singleton<DataManager>//数据持久化类
             }
 
             var sw = new StreamWriter(JSON_PATH + NAME, false);
-            sw.Write(JsonMapper.ToJson(str));
+            sw.Write(JsonMapper.ToJson(item));
             sw.Close();
             sw.Dispose();
         }
@@ -964,18 +964,18 @@ public class DataManager : Singleton<DataManager>//数据持久化类
             {
                 return null;
             }
-            var sw = new StreamReader(JSON_PATH + NAME);
+            var sr = new StreamReader(JSON_PATH + NAME);
             JsonItem item = null;
             try
             {
-                item = JsonMapper.ToObject<JsonItem>(new JsonReader(sw));
+                item = JsonMapper.ToObject<JsonItem>(new JsonReader(sr));
             }
             catch (Exception e)
             {
                 HDebug.LogError("Read " + NAME + " failed: " + e.Message);
             }
-            sw.Close();
-            sw.Dispose();
+            sr.Close();
+            sr.Dispose();
             return item;
         }
         #region 调试添加

@@ -382,12 +382,12 @@ public class GameFrameWork : MonoSingleton<GameFrameWork> {
             Debug.LogError("出售出问题了,item为null");
             return;
         }
-        int round = Singleton<ItemsManager>.Instance.SellItem(item);
-        if (round > 0)
+        int soldLevel = Singleton<ItemsManager>.Instance.SellItem(item);
+        if (soldLevel > 0)
         {
             MonoSingleton<AudioManager>.Instance.PlaySound(SoundType.Sound_Coin);
-            Singleton<DataManager>.Instance.AddBigValue(BigValueType.Money, round * 200);
-            CreateUIFlyText(round * 200, pos, MoneyType.Coin);
+            Singleton<DataManager>.Instance.AddBigValue(BigValueType.Money, soldLevel * 200);
+            CreateUIFlyText(soldLevel * 200, pos, MoneyType.Coin);
 
         }
         else {
@@ -703,7 +703,7 @@ public class GameFrameWork : MonoSingleton<GameFrameWork> {
 
         info.isWin = isWin;
         info.currentLevel = currentLevel;
-        info.powerNum = isWin ? 5 : 0;
+        info.powerNum = isWin ? CommonValues.m_iPowerCosume : 0;
         info.machineChipNum = (isWin && item.isboss == 1) ? 1 : 0;
         info.clawsChipNum = MonoSingleton<DollManager>.Instance.GetNewPieces();
         info.awardProcess = Singleton<DataManager>.Instance.GetNewRewardEnergy();
@@ -751,8 +751,8 @@ public class GameFrameWork : MonoSingleton<GameFrameWork> {
 
     public void AddChip(GameObject obj)
     {
-        var level = Singleton<EnhanceManager>.Instance.GetLackOfChipNum();
-        if (level > 0)
+        var lackChipNum = Singleton<EnhanceManager>.Instance.GetLackOfChipNum();
+        if (lackChipNum > 0)
         {
             Singleton<EnhanceManager>.Instance.GetChip();
         }
@@ -840,10 +840,10 @@ public class GameFrameWork : MonoSingleton<GameFrameWork> {
     public void RefreshBuyButton()
     {
         int maxLevel = Singleton<ItemsManager>.Instance.GetMaxLevel();
-        int allLine = maxLevel - 6 <= 0 ? 1 : maxLevel - 6;
+        int buyLevel = maxLevel - 6 <= 0 ? 1 : maxLevel - 6;
 
-        m_lBuyMoney = BigValue.EnhancePow(2, allLine) * 250;
-        m_mainPanel.RefreshBuyButton(allLine, m_lBuyMoney);
+        m_lBuyMoney = BigValue.EnhancePow(2, buyLevel) * 250;
+        m_mainPanel.RefreshBuyButton(buyLevel, m_lBuyMoney);
     }
 
     public BigValue GetBuyMoney()

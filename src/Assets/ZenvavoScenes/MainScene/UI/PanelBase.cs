@@ -67,7 +67,7 @@ namespace DaldeTro
 
         public bool IsVisible()
         {
-            return gameObject.activeSelf != false;
+            return gameObject.activeSelf;
         }
 
         public void Destroy()
