@@ -152,11 +152,11 @@ namespace DaldeTro
                     if (!m_bTimeUp)
                     {
                         System.DateTime now = CommonMethod.GetNow();
-                        System.DateTime diffTime = Singleton<DataManager>.Instance.m_nextEggTime;
-                        if (System.DateTime.Compare(now, diffTime) < 0)
+                        System.DateTime nextEggTime = Singleton<DataManager>.Instance.m_nextEggTime;
+                        if (System.DateTime.Compare(now, nextEggTime) < 0)
                         {
                             m_bTimeUp = false;
-                            System.TimeSpan sp = diffTime - now;
+                            System.TimeSpan sp = nextEggTime - now;
                             m_timeTxt.text = ((int)sp.TotalHours).ToString().PadLeft(2, '0') + ":" + sp.Minutes.ToString().PadLeft(2, '0') + ":" + sp.Seconds.ToString().PadLeft(2, '0');
                         }
                         else
@@ -167,12 +167,11 @@ namespace DaldeTro
                     }
                     else
                     {
-                        float realDeltaTime = Time.deltaTime;
-                        m_fIntervalTimer -= realDeltaTime;
+                        float deltaTime = Time.deltaTime;
+                        m_fIntervalTimer -= deltaTime;
                         if (m_fIntervalTimer <= 0.0f)
                         {
                             float baseAngle = UnityEngine.Random.Range(0, 60);
-                            // ReSharper disable once ConvertConditionalTernaryToNullCoalescing
                             baseAngle = m_bShakeFlag ? baseAngle : -baseAngle;
                             m_bShakeFlag = !m_bShakeFlag;
                             float curAngle = Mathf.DeltaAngle(0f, m_eggIcon.transform.localEulerAngles.z);
@@ -182,7 +181,7 @@ namespace DaldeTro
                         else
                         {
                             float curAngle = Mathf.DeltaAngle(0f, m_eggIcon.transform.localEulerAngles.z);
-                            m_eggIcon.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, curAngle + m_fTargetAngleSpeed * realDeltaTime));
+                            m_eggIcon.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, curAngle + m_fTargetAngleSpeed * deltaTime));
                         }
                     }
                 }
@@ -452,10 +451,6 @@ namespace DaldeTro
                     {
                         ++createLevel;
                         critical = CriticalType.Small;
-                    }
-                    else
-                    {
-                        createLevel = createLevel;
                     }
                 }
 
@@ -728,11 +723,11 @@ namespace DaldeTro
                 case EggGuideStep.ClickEgg:
                     MonoSingleton<GameFrameWork>.Instance.SetGamePause(true);
                     GlobalGuidePanel haNewbie = Singleton<UIControlManager>.Instance.JumpToPanel<GlobalGuidePanel>(PanelType.GlobalGuide);
-                    Transform m_eggPos = transform.Find("EggPos");
-                    RectTransform rectTF = m_eggPos.GetComponent<RectTransform>();
-                    Vector2 pos = Camera.main.WorldToScreenPoint(m_eggPos.position);
-                    float rectWmulScale = rectTF.rect.width * m_eggPos.localScale.x;
-                    float rectHmulScale = rectTF.rect.height * m_eggPos.localScale.y;
+                    Transform eggPos = transform.Find("EggPos");
+                    RectTransform rectTF = eggPos.GetComponent<RectTransform>();
+                    Vector2 pos = Camera.main.WorldToScreenPoint(eggPos.position);
+                    float rectWmulScale = rectTF.rect.width * eggPos.localScale.x;
+                    float rectHmulScale = rectTF.rect.height * eggPos.localScale.y;
                     haNewbie.SetGuideInfo(new Vector4(pos.x, pos.y, rectWmulScale, rectHmulScale), GlobalGuidePanel.FingerType.Click, true);
                     break;
                 case EggGuideStep.Finished:
@@ -1037,8 +1032,8 @@ namespace DaldeTro
 
         public void RefreshAdsGetRare()
         {
-            bool a1 = MonoSingleton<GameFrameWork>.Instance.CheckAdsRareProgress();
-            if (a1 && MonoSingleton<DollManager>.Instance.AdsRareNum == 0 && !MonoSingleton<GameFrameWork>.Instance.IsPlaying() && Singleton<JsonConfigManager>.Instance.CheckRareDollNum() > 0)
+            bool adsRareReady = MonoSingleton<GameFrameWork>.Instance.CheckAdsRareProgress();
+            if (adsRareReady && MonoSingleton<DollManager>.Instance.AdsRareNum == 0 && !MonoSingleton<GameFrameWork>.Instance.IsPlaying() && Singleton<JsonConfigManager>.Instance.CheckRareDollNum() > 0)
             {
                 m_adsRareTrans.gameObject.SetActive(true);
                 m_adsRareText.anchoredPosition = new Vector2(-160, 0);
@@ -1081,9 +1076,9 @@ namespace DaldeTro
                 m_currentLevelObj.gameObject.SetActive(true);
                 m_nextLevelObj.gameObject.SetActive(true);
 
-                uint cur = (uint)(level - 1); // curLevel
-                m_preLevelTxt.text = cur.ToString();
-                if (ConfigFinder<levelItem>.Find(cur).isboss == 1)
+                uint pre = (uint)(level - 1); // preLevel
+                m_preLevelTxt.text = pre.ToString();
+                if (ConfigFinder<levelItem>.Find(pre).isboss == 1)
                 {
                     m_preLevelBossTrans.gameObject.SetActive(true);
                 }
