@@ -33,8 +33,8 @@ namespace DaldeTro
         private int         m_iCurrentTab = 0;
         private int         m_iMaxDollsNum = 0;//遍历获取至玩具表个数
         private int         m_iMaxDollsKeyNum = 0;//遍历获取至玩具仔表个数
-        private BigValue    m_lEarnPerMin = (BigValue)0;
-        private BigValue    m_lMultiEarnPerMin = (BigValue)0;
+        private BigValue    m_lEarnPerMin = 0;
+        private BigValue    m_lMultiEarnPerMin = 0;
         private int         m_iFrameCount = 0;
         private bool        m_bIsMultiTimeShow = true;
         private bool        m_bDragDetect = false;
@@ -344,7 +344,7 @@ namespace DaldeTro
 
             int nextRangeBeg = tab * m_iRollNum + 1;
             int nextRangeEnd = (tab + 1) * m_iRollNum;
-            int j_2 = 0;
+            int nameIndex = 0;
             if (m_iMaxDollsNum <= nextRangeEnd)
             {
                 nextRangeEnd = m_iMaxDollsNum;
@@ -353,8 +353,8 @@ namespace DaldeTro
             {
                 List<DollItem> dollList = Singleton<JsonConfigManager>.Instance.DollsDic[i];
                 DollsNameItem dollsNameRow = Singleton<JsonConfigManager>.Instance.DollsNameDic[dollList[0].dollNum];
-                m_dollsNameList[j_2].text = dollsNameRow.dollName;
-                ++j_2;
+                m_dollsNameList[nameIndex].text = dollsNameRow.dollName;
+                ++nameIndex;
                 int count = dollList.Count;
                 int skinNum = Singleton<DataManager>.Instance.GetDollsSkin(i);
                 for (int j = 0; j < count; j++)

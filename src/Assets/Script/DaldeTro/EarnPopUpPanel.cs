@@ -89,23 +89,22 @@ namespace DaldeTro
         //刷新弹窗时间和金额
         private void RefreshEarnPopUp()
         {
-            UInt32 second = 0; UInt32 hour = 0;
+            UInt32 minute = 0; UInt32 hour = 0;
             TimeSpan time_Disvalue = CommonMethod.GetUtcNow() - Singleton<DataManager>.Instance.m_catEarnLastGetTime;
             UInt32 minDisValue = (UInt32)time_Disvalue.TotalMinutes;
 
-            second = (UInt32)(minDisValue % 60);
-            hour = (UInt32)(minDisValue / 60);
+            minute = minDisValue % 60;
+            hour = minDisValue / 60;
 
-            string curStr = Singleton<DataManager>.Instance.Get(BigValueType.CatEarn).ToIntString();
-            m_earnPopUpNumTxt.text = curStr;
+            m_earnPopUpNumTxt.text = Singleton<DataManager>.Instance.Get(BigValueType.CatEarn).ToIntString();
             m_earnPopUpNum.text = m_earnPopUpNumTxt.text;
             if (hour < 100)
             {                    
-                m_earnPopUpTime.text = hour.ToString().PadLeft(2, '0') + ":" + second.ToString().PadLeft(2, '0');
+                m_earnPopUpTime.text = hour.ToString().PadLeft(2, '0') + ":" + minute.ToString().PadLeft(2, '0');
             }
             else
             {                   
-                m_earnPopUpTime.text = hour.ToString() + ":" + second.ToString().PadLeft(2, '0');
+                m_earnPopUpTime.text = hour.ToString() + ":" + minute.ToString().PadLeft(2, '0');
             }
         }
 

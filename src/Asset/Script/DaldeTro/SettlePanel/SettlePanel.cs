@@ -141,7 +141,7 @@ namespace DaldeTro
             m_normalAwardBtn.onClick.RemoveAllListeners();
             m_normalAwardBtn.onClick.AddListener(() =>
             {
-                VideoAdsType type = (VideoAdsType)(m_bIsCriticalAward ? 400011 : 400002);
+                VideoAdsType type = m_bIsCriticalAward ? VideoAdsType.BigSettle : VideoAdsType.TripleSettle;
                 ReportManager.Instance.Report(ReportType.ShowAdv, type, AdvResult.UserRefused);
                 UIControlManager.Instance.RollBack(this);
                 GameFrameWork.Instance.SettleEnd();
@@ -189,8 +189,8 @@ namespace DaldeTro
             {
                 m_criticalAwardTextImg.sprite = CommonMethod.GetSprite(CommonMethod.AtlasType.UI, "TripleReward");
                 m_bIsCriticalAward = false;
-                int x = awardProcess - 1;
-                float nowStartX = -((CommonValues.s_iCriticalSettleInterval - x) * 1f / CommonValues.s_iCriticalSettleInterval) * m_fProgressLength;
+                int preProcess = awardProcess - 1;
+                float nowStartX = -((CommonValues.s_iCriticalSettleInterval - preProcess) * 1f / CommonValues.s_iCriticalSettleInterval) * m_fProgressLength;
                 float nowPosX = -((CommonValues.s_iCriticalSettleInterval - awardProcess) * 1f / CommonValues.s_iCriticalSettleInterval) * m_fProgressLength;
                 m_criticalAwardProgress.anchoredPosition = new Vector2(nowStartX, 0);
 

@@ -55,10 +55,10 @@ namespace DaldeTro
             });
 
             m_leftHandImg = transform.Find("calwImg/leftClaw").GetComponent<Image>();
-            m_rightHandImg = transform.Find("calwImg/rightClaw").GetComponent<Image>(); ;
-            m_behindImg = transform.Find("calwImg/behind").GetComponent<Image>(); ;
-            m_mouthImg = transform.Find("calwImg/mouth").GetComponent<Image>(); ;
-            m_frontImg = transform.Find("calwImg/front").GetComponent<Image>(); ;
+            m_rightHandImg = transform.Find("calwImg/rightClaw").GetComponent<Image>();
+            m_behindImg = transform.Find("calwImg/behind").GetComponent<Image>();
+            m_mouthImg = transform.Find("calwImg/mouth").GetComponent<Image>();
+            m_frontImg = transform.Find("calwImg/front").GetComponent<Image>();
         }
 
         public void OnADEnd()

@@ -267,7 +267,7 @@ namespace DaldeTro
             {
                 return m_trans;
             }
-            public void SetClawBtn(int enhanceLevel, AdsClawState m_eAdsClawState, int adsClawLevel)
+            public void SetClawBtn(int enhanceLevel, AdsClawState adsClawState, int adsClawLevel)
             {
 
                 if (m_iLevel <= enhanceLevel + 1)
@@ -285,7 +285,7 @@ namespace DaldeTro
 
                 if(m_iLevel == adsClawLevel && adsClawLevel> enhanceLevel+1)
                 {
-                    if (m_eAdsClawState==AdsClawState.Using)
+                    if (adsClawState==AdsClawState.Using)
                     {
                         m_unlocked.gameObject.SetActive(true);
                         m_locked.gameObject.SetActive(false);
