@@ -192,19 +192,19 @@ namespace DaldeTro
         {
             base.OnPanelShow();
             int machineTotalNum = JsonConfigManager.Instance.m_machineIDList.Count;
-            bool isMax = false;
-            for (int id = 0; id < machineTotalNum; id++)
+            bool foundNotMax = false;
+            for (int i = 0; i < machineTotalNum; i++)
             {
-                var curID = JsonConfigManager.Instance.m_machineIDList[id];
+                var curID = JsonConfigManager.Instance.m_machineIDList[i];
                 var iLV = DataManager.Instance.Get<int, int>(ValueType.MachineLV, curID);
                 if (JsonConfigManager.Instance.GetMachineMaxLevelByID(curID) != iLV)
                 {
                     m_iMachineKey = JsonConfigManager.Instance.GetMachineKeyFromIDLevel(curID, iLV);
-                    isMax = true;
+                    foundNotMax = true;
                     break;
                 }
             }
-            if (!isMax)
+            if (!foundNotMax)
             {
                 m_iMachineKey = MachineDataManager.Instance.GetCurMachineKey();
             }
@@ -222,7 +222,6 @@ namespace DaldeTro
 
         public void Update()
         {
-            #region OnInput
             if (Input.GetMouseButtonDown(0))
             {
                 m_downPos = Input.mousePosition;
@@ -251,7 +250,6 @@ namespace DaldeTro
                     AudioManager.Instance.PlaySound(SoundType.Sound_ButtonClick);
                 }
             }
-            #endregion
         }
 
         #endregion
@@ -425,15 +423,15 @@ namespace DaldeTro
                     var curDollsNum = DataManager.Instance.dollkeylist.Count;
                     var needDollsNum = m_currentMachineItem.NeedDollsNum;
 
-                    var curNeedNum = (int)DataManager.Instance.Get(ValueType.MachineChipsNum);
+                    var curChipsNum = (int)DataManager.Instance.Get(ValueType.MachineChipsNum);
                     var needNum = m_currentMachineItem.NeedNum;
 
                     m_dollsCollectProgressTxt.text = curDollsNum.ToString() + "/" + needDollsNum.ToString();
                     var progress = curDollsNum * 1.0f / needDollsNum;
                     m_dollsCollectProgress.fillAmount = progress >= 1 ? 1 : progress;
 
-                    m_chipsCollectProgressTxt.text = curNeedNum.ToString() + "/" + needNum.ToString();
-                    progress = curNeedNum * 1.0f / needNum;
+                    m_chipsCollectProgressTxt.text = curChipsNum.ToString() + "/" + needNum.ToString();
+                    progress = curChipsNum * 1.0f / needNum;
                     m_chipsCollectProgress.fillAmount = progress >= 1 ? 1 : progress;
 
 
@@ -454,7 +452,7 @@ namespace DaldeTro
                     if (m_currentMachineItem.Level == 0)
                     {
                         m_centerBtnTxt.text = "解锁";
-                        if (curNeedNum >= m_currentMachineItem.NeedNum && curDollsNum >= m_currentMachineItem.NeedDollsNum)
+                        if (curChipsNum >= m_currentMachineItem.NeedNum && curDollsNum >= m_currentMachineItem.NeedDollsNum)
                         {
                             m_centerBtnImg.color = Color.white;
                             m_centerBtnFunc = CenterBtnClickFunc.Unlock;
@@ -468,7 +466,7 @@ namespace DaldeTro
                     else
                     {
                         m_centerBtnTxt.text = "升级";
-                        if (curNeedNum >= m_currentMachineItem.NeedNum && curDollsNum >= m_currentMachineItem.NeedDollsNum)
+                        if (curChipsNum >= m_currentMachineItem.NeedNum && curDollsNum >= m_currentMachineItem.NeedDollsNum)
                         {
                             m_centerBtnImg.color = Color.white;
                             m_centerBtnFunc = CenterBtnClickFunc.Upgrade;
@@ -560,32 +558,31 @@ namespace DaldeTro
                     unLockList.Add(m_currentMachineItem.DollList[i]);
                 }
             }
-            int temp = m_dollsItemList.Count;
-            for (int i = temp - 1; i >= 0; i--)
+            for (int i = m_dollsItemList.Count - 1; i >= 0; i--)
             {
                 m_dollsItemList[i].Remove();
             }
             m_dollsItemList.Clear();
 
             var maxLv = JsonConfigManager.Instance.GetMachineMaxLevelByID(m_iMachineID);
-            var keyy = JsonConfigManager.Instance.GetMachineKeyFromIDLevel(m_iMachineID, maxLv);
+            var maxLvKey = JsonConfigManager.Instance.GetMachineKeyFromIDLevel(m_iMachineID, maxLv);
 
-            var tempMachineItem = MachineDataManager.Instance.GetMachineItemByKey(keyy);
-            var tempMachineList = new List<int>(tempMachineItem.DollList);
+            var maxLvMachineItem = MachineDataManager.Instance.GetMachineItemByKey(maxLvKey);
+            var dollIDList = new List<int>(maxLvMachineItem.DollList);
 
-            var num = tempMachineList.Count;
+            var num = dollIDList.Count;
             for (int i = 0; i < num; i++)
             {
-                var tempItem = tempMachineList[i];
-                var item = JsonConfigManager.Instance.GetItemFromID(tempItem, 0);
-                GameObject prefab = this.GetDollsPrefabByDollsNum(item.prefab);
+                var dollID = dollIDList[i];
+                var item = JsonConfigManager.Instance.GetItemFromID(dollID, 0);
+                GameObject prefab = this.GetDollsPrefab(item.prefab);
 
                 var tempObj = GameObject.Instantiate(prefab);
                 tempObj.transform.SetParent(m_dollsListRoot);
                 tempObj.transform.localScale = Vector3.one * 0.55f;
                 tempObj.transform.localPosition = Vector3.zero;
                 DollsShowItem d = new DollsShowItem(tempObj.transform);
-                if (unLockList.Contains(tempItem))
+                if (unLockList.Contains(dollID))
                 {
                     d.Set(true);
                 }
@@ -597,7 +594,7 @@ namespace DaldeTro
             }
         }
 
-        private GameObject GetDollsPrefabByDollsNum(string prefab)
+        private GameObject GetDollsPrefab(string prefab)
         {
             var path = "Prefabs/CollectionDolls/" + prefab;
             var res = Resources.Load<GameObject>(path);
