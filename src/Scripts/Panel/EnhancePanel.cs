@@ -161,7 +161,7 @@ public  EnhancePanel()
                 default: break;
             }
         }
-        #endregion region
+        #endregion
 
         public override void Init()
         {
@@ -251,7 +251,7 @@ public  EnhancePanel()
         {
             m_iCurrentLV = tab;
             RefreshPage();
-            int currentClawLv = (int)(Singleton<DataManager>.Instance.Get(ValueType.ClawsEnhanceLV) + (Value)1);
+            int currentClawLv = (int)(Singleton<DataManager>.Instance.Get(ValueType.ClawsEnhanceLV) + 1);
             if (currentClawLv > m_iMaxClawLV - 1)
             {
                 currentClawLv = m_iMaxClawLV - 1;
@@ -281,7 +281,7 @@ public  EnhancePanel()
         public void RefreshPage()
         {
             int availableChipNum = 0;
-            int collectedChipNum = 0;
+            int lockedChipNum = 0;
             // 检查该等级勾爪是否已生成
             if (!m_dicClawTrans.ContainsKey(m_iCurrentLV))
             {
@@ -334,19 +334,19 @@ public  EnhancePanel()
                     }
                     else if (state == ChipState.Locked)
                     {
-                        collectedChipNum++;
+                        lockedChipNum++;
                     }
                 }
             }
 
             //强化按钮: 强化等级大于了选定勾爪等级/重置了/(chip量足+没强化过)开启按钮
-            if ((Value)m_iCurrentLV > Singleton<DataManager>.Instance.Get(ValueType.ClawsEnhanceLV) + (Value)1)
+            if (m_iCurrentLV > Singleton<DataManager>.Instance.Get(ValueType.ClawsEnhanceLV) + 1)
             {
                 m_enhanceBtn.gameObject.SetActive(true);
                 m_enhanceBtnImg.color = Color.grey;
                 m_enhanceBtnFunc = enhanceBtnFunc.toEnhance;
             }
-            else if ((Value)m_iCurrentLV < Singleton<DataManager>.Instance.Get(ValueType.ClawsEnhanceLV) + (Value)1) // 若强化等级小于勾爪等级
+            else if (m_iCurrentLV < Singleton<DataManager>.Instance.Get(ValueType.ClawsEnhanceLV) + 1) // 若强化等级小于勾爪等级
             {
                 m_enhanceBtn.gameObject.SetActive(false);
             }
@@ -356,7 +356,7 @@ public  EnhancePanel()
                 m_enhanceBtnImg.color = Color.white;
                 m_enhanceBtnFunc = enhanceBtnFunc.Enough;
             }
-            else if (collectedChipNum == 0)
+            else if (lockedChipNum == 0)
             {
                 m_enhanceBtn.gameObject.SetActive(true);
                 m_enhanceBtnImg.color = Color.white;
@@ -371,27 +371,27 @@ public  EnhancePanel()
 
             // Claw Enhancement value maintained by json
 
-            ClawsEnhanceItem temp = Singleton<JsonConfigManager>.Instance.ClawsDic[m_iCurrentLV];
-            ClawsEnhanceItem maxLevel = Singleton<JsonConfigManager>.Instance.ClawsDic[m_iMaxClawLV - 1];
+            ClawsEnhanceItem curItem = Singleton<JsonConfigManager>.Instance.ClawsDic[m_iCurrentLV];
+            ClawsEnhanceItem maxLevelItem = Singleton<JsonConfigManager>.Instance.ClawsDic[m_iMaxClawLV - 1];
 
             // Set currentShow claw state
-            m_clawName.text = temp.clawName;
+            m_clawName.text = curItem.clawName;
 
-            m_skillDesc.text = temp.description;
+            m_skillDesc.text = curItem.description;
 
             // Refresh progress bar
-            float enhanceNum = (float)temp.moveSpeed;
-            float maxNum = (float)maxLevel.moveSpeed;
+            float enhanceNum = (float)curItem.moveSpeed;
+            float maxNum = (float)maxLevelItem.moveSpeed;
             float fillAmount = enhanceNum / maxNum;
             m_moveSpeedProgress.fillAmount = fillAmount;
 
-            enhanceNum = (float)temp.grabSpeed;
-            maxNum = (float)maxLevel.grabSpeed;
+            enhanceNum = (float)curItem.grabSpeed;
+            maxNum = (float)maxLevelItem.grabSpeed;
             fillAmount = enhanceNum / maxNum;
             m_grabSpeedProgress.fillAmount = fillAmount;
 
-            double enhanceNum_time = temp.grabInterval;
-            double maxNum_time = maxLevel.grabInterval;
+            double enhanceNum_time = curItem.grabInterval;
+            double maxNum_time = maxLevelItem.grabInterval;
             // 间隔时间的多少与最大时间成反比
             float fillAmount_time = (float)((s_fMaxGrabInterval - enhanceNum_time) / (s_fMaxGrabInterval - maxNum_time));
             m_grabIntervalProgress.fillAmount = fillAmount_time;

@@ -147,7 +147,7 @@ namespace DaldeTro {
                         DataManager.Instance.AddDiamond(s_iADReward);
                         ReportManager.Instance.Report(ReportType.ResGain, ResType.Diamond, new Amount<int>(s_iADReward), GainFlag.Adv);
                         AudioManager.Instance.PlaySound(SoundType.Sound_UseDiamond);
-                        TimeDataManager.Instance.ReduceDailyData(ValueType.ShopADTimes, (Value)1);
+                        TimeDataManager.Instance.ReduceDailyData(ValueType.ShopADTimes, 1);
                         GameFrameWork.Instance.CreateUIFlyText(s_iADReward, m_watchADBtn.transform.position, MoneyType.Diamond);
                         SetWatchADBtn(false);
                         TipsManager.Instance.ShopChange();

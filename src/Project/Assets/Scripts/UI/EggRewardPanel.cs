@@ -274,7 +274,7 @@ namespace DaldeTro
 
                     DollItem item = Singleton<JsonConfigManager>.Instance.getPrefabByDollKey(dollKey);
 
-                    GameObject DollObj = GameObject.Instantiate(GetDollsPrefabByDollsNum(item.prefab));
+                    GameObject DollObj = GameObject.Instantiate(GetDollsPrefab(item.prefab));
                     DollObj.transform.SetParent(m_dollRoot);
                     DollObj.transform.localScale = Vector3.one;
                     RectTransform rectTransform = DollObj.transform.GetComponent<RectTransform>();
@@ -313,16 +313,16 @@ namespace DaldeTro
             }
 
             List<int> list = new List<int>();
-            list.Add(1);
-            list.Add(2);
+            list.Add((int)RewardType.Diamond);
+            list.Add((int)RewardType.Coin);
             if (chipNum > 0)
             {
-                list.Add(3);
+                list.Add((int)RewardType.Chip);
             }
             RefreshRareList();
             if (m_rareList.Count > 0)
             {
-                list.Add(4);
+                list.Add((int)RewardType.RareDoll);
             }
 
             int index = list[UnityEngine.Random.Range(0, list.Count)];
@@ -366,7 +366,7 @@ namespace DaldeTro
                     {
                         //判断是否是稀有
                         //is rare?
-                        if (dolllist[j].rateID == default(int))
+                        if (dolllist[j].rateID == 0)
                         {
                             continue;
                         }
@@ -469,10 +469,10 @@ namespace DaldeTro
             }
         }
 
-        private GameObject GetDollsPrefabByDollsNum(string prefab)
+        private GameObject GetDollsPrefab(string prefab)
         {
-            string result = "Prefabs/CollectionDolls/" + prefab;
-            GameObject obj = Resources.Load<GameObject>(result);
+            string path = "Prefabs/CollectionDolls/" + prefab;
+            GameObject obj = Resources.Load<GameObject>(path);
             HDebug.Assert(obj != null, "No Doll's Prefab, prefab Is" + prefab);
             return obj;
         }

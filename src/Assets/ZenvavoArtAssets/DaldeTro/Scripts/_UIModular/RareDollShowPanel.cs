@@ -55,7 +55,7 @@ namespace DaldeTro
 
             DollItem dollItem = Singleton<JsonConfigManager>.Instance.getPrefabByDollKey(m_iDollKey);
 
-            GameObject obj = GameObject.Instantiate(GetDollsPrefabByDollsNum(dollItem.prefab));
+            GameObject obj = GameObject.Instantiate(GetDollsPrefab(dollItem.prefab));
             obj.transform.SetParent(m_dollRoot);
             obj.transform.localScale = Vector3.one * 3.4f;
             obj.transform.GetComponent<RectTransform>().localPosition = m_pos;
@@ -67,7 +67,7 @@ namespace DaldeTro
             m_fLastTime = Time.realtimeSinceStartup;
         }
 
-        private GameObject GetDollsPrefabByDollsNum(string prefab)
+        private GameObject GetDollsPrefab(string prefab)
         {
             string path = "Prefabs/CollectionDolls/" + prefab;
             GameObject obj = Resources.Load<GameObject>(path);

@@ -55,7 +55,7 @@ public class GlobalGuidePanel : DaldeTro.PanelBase
 
     Dictionary<TxtBGShape, ShowTextItem> m_dictTextItem = new Dictionary<TxtBGShape, ShowTextItem>();
 
-    ShowTextItem m_iCurrentItem;
+    ShowTextItem m_currentItem;
 
     List<RectTransform> RectClickMask = new List<RectTransform>();
 
@@ -101,7 +101,7 @@ public class GlobalGuidePanel : DaldeTro.PanelBase
         Renderer[] renders = obj.GetComponentsInChildren<Renderer>();
         for (int i = 0; i < renders.Length; i++)
         {
-            renders[i].sortingOrder = 5 * Singleton<DaldeTro.UIControlManager>.Instance.m_iLayerSpacing + 1;
+            renders[i].sortingOrder = (int)DaldeTro.PanelLayer.Guide * Singleton<DaldeTro.UIControlManager>.Instance.m_iLayerSpacing + 1;
         }
     }
 
@@ -161,15 +161,15 @@ public class GlobalGuidePanel : DaldeTro.PanelBase
 
     public void SetTextInfo(TxtBGShape shape,string content, float time)
     {
-        if (m_iCurrentItem != null)
+        if (m_currentItem != null)
         {
-            m_iCurrentItem.Hide();
+            m_currentItem.Hide();
         }
 
         InnerTimerHelper.RemoveTimer(Singleton<TimerManager>.Instance, ref m_iTextTimeID);
 
-        m_iCurrentItem = m_dictTextItem[shape];
-        m_iCurrentItem.ShowText(content);
+        m_currentItem = m_dictTextItem[shape];
+        m_currentItem.ShowText(content);
 
         if (time > 0)
             m_iTextTimeID = InnerTimerHelper.AddTimer(Singleton<TimerManager>.Instance, (int)(time * 1000), (int seq) =>
@@ -182,7 +182,7 @@ public class GlobalGuidePanel : DaldeTro.PanelBase
     public void HideTextInfo()
     {
         InnerTimerHelper.RemoveTimer(Singleton<TimerManager>.Instance, ref m_iTextTimeID);
-        m_iCurrentItem.Hide();
+        m_currentItem.Hide();
     }
     /// <summary>
     /// 屏幕坐标
