@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using LitJson;
 using DG.Tweening;
 using UnityEngine;
+using DaldeTro;
 
 public class DataManager : Singleton<DataManager>//数据持久化类
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using DaldeTro;
 
 /// <summary>
 /// UI上的飘字：向上飘并淡出，1秒后销毁

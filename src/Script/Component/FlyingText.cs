@@ -1,4 +1,5 @@
 using UnityEngine;
+using DaldeTro;
 
 public class FlyingText : MonoBehaviour {
 	public TextMesh m_text;

@@ -147,10 +147,3 @@ namespace DaldeTro
         }
     }
 }
-
-/// <summary>
-/// 不引用DaldeTro的地方使用
-/// </summary>
-public class CommonMethod : DaldeTro.CommonMethod
-{
-}

@@ -1,6 +1,7 @@
 using SyviBex;
 using UnityEngine;
 using UnityEngine.UI;
+using RalriDor;
 
 namespace DaldeTro
 {

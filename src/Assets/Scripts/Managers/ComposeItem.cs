@@ -1,5 +1,6 @@
 using UnityEngine;
 using RalriDor;
+using DaldeTro;
 
 /// <summary>
 /// 底部合成区的一个勾爪格子。等级为0表示空格子

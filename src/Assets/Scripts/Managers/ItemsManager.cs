@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using RalriDor;
+using DaldeTro;
 
 public class ItemsManager : Singleton<ItemsManager>
 {

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Globalization;
 using System.Diagnostics;
+using DaldeTro;
 
 public class HDebugLogger
 {

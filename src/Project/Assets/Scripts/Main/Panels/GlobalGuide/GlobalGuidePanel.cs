@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using DaldeTro;
+using RalriDor;
 
 public class GlobalGuidePanel : DaldeTro.PanelBase
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using DaldeTro;
 
 /// <summary>
 /// 炸弹buff下抓娃娃时在娃娃处爆炸，伤害周围的娃娃

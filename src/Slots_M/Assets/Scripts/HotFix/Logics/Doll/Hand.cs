@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using RalriDor;
 using SyviBex;
+using DaldeTro;
 
 
 public class Hand : MonoBehaviour{
